@@ -1,7 +1,6 @@
 using System;
 using CalveLin.TherapyDataContainers.DataParsing.SmartCard.SmartCardCDBlocks;
 using CalveLin.TherapyDataContainers.DataParsing.SmartCard.SmartCardCDBlocks.VentilatorCDB;
-using CalveLin.TherapyDataContainers.DataParsing.SmartCard.SmartCardCDBlocks.FlowGeneratorCDB;
 using CalveLin.TherapyDataContainers.DataParsing.SmartCard.SmartCardBlocks;
 using CalveLin.TherapyDataContainers.PTD;
 using CalveLin.TherapyDataContainers.PTD.Statistics.SessionSummary;

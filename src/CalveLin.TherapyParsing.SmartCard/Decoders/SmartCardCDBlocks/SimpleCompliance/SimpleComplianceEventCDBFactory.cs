@@ -434,6 +434,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.SimpleCom
 
                break;
             case SimpleComplianceType.MicroCPAP:
+            {
                SettingsChangeEvent initialPressureMicroCPAPChange = new SettingsChangeEvent(
                    SettingsChangeEventType.CP, 
                    SettingsChangeEvent.CalcRelativeTime(simpleComplianceSession.LastEventRelativeTime, 0), 
@@ -450,6 +451,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.SimpleCom
                    SettingsChangeEvent.CalcRelativeTime(simpleComplianceSession.LastEventRelativeTime, 0), 
                    rawComplianceEventSession[eventPosition++]);
                simpleComplianceSession.AddEvent(initialHumidifierSettingMicroChange);
+            }
                break;
             case SimpleComplianceType.MicroCFLEX:
             {

@@ -205,7 +205,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.Ventilato
             int index = 0;
             UniqueSettingsEventLogic profileUniqueSettingsEventLogic = new UniqueSettingsEventLogic();
 
-            for (; rawSession.get7Byte(index, ref val) && val != eofMarker; index += 7)
+            for (; rawSession.get7Byte(index, out val) && val != eofMarker; index += 7)
             {
                 ParseProfileRecord(profileSession, val, profileUniqueSettingsEventLogic);
             }

@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using CalveLin.TherapyDataContainers.DataParsing.SmartCard;
+using CalveLin.TherapyDataContainers.PTD;
+using CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardBlocks;
+
+namespace CalveLin.TherapyParsing.SmartCard.Tests
+{
+    /// <summary>
+    /// Builds a type-0 card image as the README lays it out: CIB at 0, UIDB at 21, CPB at 141, CDCB at 163, CDB from 178.
+    /// </summary>
+    internal sealed class CardImage
+    {
+        public const int UidbStart = 21;
+        public const int CpbStart = 141;
+        public const int CdcbStart = 163;
+        public const int CdbStart = 178;
+        public const int CardEnd = 0x7FFF;
+
+        public static readonly DateTime Epoch = new DateTime(1970, 1, 1);
+
+        public readonly byte[] Data;
+
+        /// <summary>
+        /// A 32 KiB card with a CIB, a UIDB (serial "SN123", model "M500"), a CPB of type 0 and a CDCB whose copy 1 holds the head and tail.
+        /// </summary>
+        public CardImage(byte cdbVersion, int head, int tail, int cdbEnd = CardEnd)
+        {
+            Data = new byte[CardEnd + 1];
+            WriteCib(cdbEnd);
+            WriteUidb("PID42", "Ada", "Lovelace", "SN123", "M500", "note");
+            WritePrescription(0, new byte[] { 0x00, 0x50, 2, 1, 3, 1 });
+            WriteCdcb(cdbVersion, head, tail, true);
+        }
+
+        public static uint Seconds(DateTime time)
+        {
+            return (uint)(time - Epoch).TotalSeconds;
+        }
+
+        public void WriteCib(int cdbEnd)
+        {
+            int[] addresses = { UidbStart, UidbStart + 119, CpbStart, CpbStart + 21, CdcbStart, CdcbStart + 14, CdbStart, cdbEnd };
+            Data[0] = 0x52;
+            Data[1] = 0x49;
+            Data[2] = 0;
+            Data[3] = 0;
+            for (int i = 0; i < addresses.Length; i++)
+            {
+                Put16(4 + 2 * i, addresses[i]);
+            }
+            Data[20] = Sum(0, 20);
+        }
+
+        public void WriteUidb(string personalId, string first, string last, string serial, string model, string text)
+        {
+            Array.Clear(Data, UidbStart, 120);
+            Data[UidbStart] = 2;
+            PutText(UidbStart + 1, personalId);
+            PutText(UidbStart + 17, first);
+            PutText(UidbStart + 42, last);
+            PutText(UidbStart + 67, serial);
+            PutText(UidbStart + 77, model);
+            PutText(UidbStart + 87, text);
+            Data[UidbStart + 119] = Sum(UidbStart, 119);
+        }
+
+        public void WritePrescription(byte type, byte[] prescriptionData)
+        {
+            Array.Clear(Data, CpbStart, 22);
+            Data[CpbStart + 1] = type;
+            Data[CpbStart + 2] = 7;
+            Data[CpbStart + 3] = 1;
+            Data[CpbStart + 4] = 1;
+            Array.Copy(prescriptionData, 0, Data, CpbStart + 5, prescriptionData.Length);
+            Data[CpbStart + 21] = Sum(CpbStart, 21);
+        }
+
+        /// <summary>
+        /// Writes the CDCB; when copy 1 is not valid its checksum is spoiled and copy 2 holds the head and tail.
+        /// </summary>
+        public void WriteCdcb(byte cdbVersion, int head, int tail, bool copyOneValid)
+        {
+            Data[CdcbStart] = 0;
+            Data[CdcbStart + 1] = cdbVersion;
+            Data[CdcbStart + 2] = cdbVersion;
+            WriteControlCopy(CdcbStart + 3, head, tail);
+            WriteControlCopy(CdcbStart + 9, head, tail);
+            if (!copyOneValid)
+            {
+                Put16(CdcbStart + 4, 0x1234);
+            }
+        }
+
+        /// <summary>
+        /// Writes a valid flag, a head, a tail and their checksum (a 6-byte control copy).
+        /// </summary>
+        public void WriteControlCopy(int at, int head, int tail)
+        {
+            Data[at] = 1;
+            Put16(at + 1, head);
+            Put16(at + 3, tail);
+            Data[at + 5] = Sum(at, 5);
+        }
+
+        /// <summary>
+        /// A session packet as it is written on the card: FE, code, time stamp, payload, checksum, with each FE inside doubled.
+        /// </summary>
+        public static byte[] Packet(byte eventCode, uint timeStamp, params byte[] payload)
+        {
+            List<byte> body = new List<byte> { eventCode, (byte)(timeStamp >> 24), (byte)(timeStamp >> 16), (byte)(timeStamp >> 8), (byte)timeStamp };
+            body.AddRange(payload);
+            byte checksum = 0xFE;
+            List<byte> written = new List<byte> { 0xFE };
+            foreach (byte value in body)
+            {
+                Escape(written, value, ref checksum);
+            }
+            byte unused = 0;
+            Escape(written, checksum, ref unused);
+            return written.ToArray();
+        }
+
+        /// <summary>
+        /// Writes bytes from the given address, wrapping from hi back to lo.
+        /// </summary>
+        public int Write(int at, byte[] bytes, int lo = 0, int hi = CardEnd)
+        {
+            foreach (byte value in bytes)
+            {
+                Data[at] = value;
+                at = at == hi ? lo : at + 1;
+            }
+            return at;
+        }
+
+        public void Put16(int at, int value)
+        {
+            Data[at] = (byte)(value >> 8);
+            Data[at + 1] = (byte)value;
+        }
+
+        public byte Sum(int from, int count)
+        {
+            byte sum = 0;
+            for (int i = from; i < from + count; i++)
+            {
+                sum += Data[i];
+            }
+            return sum;
+        }
+
+        public SmartCardTypeZero Read()
+        {
+            return (SmartCardTypeZero)SmartCardFactory.Create(Data);
+        }
+
+        public PatientTherapyDeviceData Convert()
+        {
+            PatientTherapyDeviceData ptd = new PatientTherapyDeviceData();
+            new SmartCardFactory().Convert(ptd, Read());
+            return ptd;
+        }
+
+        private static void Escape(List<byte> written, byte value, ref byte checksum)
+        {
+            written.Add(value);
+            checksum += value;
+            if (value == 0xFE)
+            {
+                written.Add(value);
+                checksum += value;
+            }
+        }
+
+        private void PutText(int at, string text)
+        {
+            for (int i = 0; i < text.Length; i++)
+            {
+                Data[at + i] = (byte)text[i];
+            }
+        }
+    }
+}

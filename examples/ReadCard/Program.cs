@@ -33,6 +33,11 @@ namespace ReadCard
             {
                 IDeviceDataFormat ddf = SmartCardFactory.Create(File.ReadAllBytes(args[0]));
                 SmartCardBase card = (SmartCardBase)ddf;
+                if (card == null)
+                {
+                    Console.WriteLine("The card could not be read.");
+                    return 1;
+                }
                 Console.WriteLine("Card ID {0} type {1}", card.CardID, card.CardType);
                 SmartCardTypeZero typeZero = card as SmartCardTypeZero;
                 if (typeZero == null)

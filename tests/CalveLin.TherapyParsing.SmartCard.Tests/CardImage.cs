@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using CalveLin.TherapyDataContainers.DataParsing.SmartCard;
 using CalveLin.TherapyDataContainers.PTD;
 using CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardBlocks;
@@ -101,6 +102,29 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             Put16(at + 1, head);
             Put16(at + 3, tail);
             Data[at + 5] = Sum(at, 5);
+        }
+
+        /// <summary>
+        /// Writes both copies (at and at + 6) of a detail block's control block.
+        /// </summary>
+        public void WriteControlCopies(int at, int head, int tailOrCount)
+        {
+            WriteControlCopy(at, head, tailOrCount);
+            WriteControlCopy(at + 6, head, tailOrCount);
+        }
+
+        /// <summary>
+        /// Writes a log from the given start and points both copies of its control block (at control) at it; head and tail count from the CDB start.
+        /// </summary>
+        public void WriteLog(int control, int start, byte[] log)
+        {
+            Write(start, log);
+            WriteControlCopies(control, start - CdbStart, start + log.Length - CdbStart);
+        }
+
+        public static byte[] Join(params byte[][] parts)
+        {
+            return parts.SelectMany(p => p).ToArray();
         }
 
         /// <summary>

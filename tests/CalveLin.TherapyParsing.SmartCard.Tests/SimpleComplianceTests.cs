@@ -152,7 +152,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
 
         private static CardImage LogImage(byte cdbVersion, params byte[][] packets)
         {
-            byte[] log = packets.SelectMany(p => p).ToArray();
+            byte[] log = CardImage.Join(packets);
             CardImage image = new CardImage(cdbVersion, CardImage.CdbStart, CardImage.CdbStart + log.Length);
             image.Write(CardImage.CdbStart, log);
             return image;

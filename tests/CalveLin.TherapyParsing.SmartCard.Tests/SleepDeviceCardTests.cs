@@ -27,8 +27,8 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         {
             byte[] summary = Bits(5, 2, 5, 9, 7, 100, 7, 5, 8, 6, 8, 7, 8, 8, 8, 9, 8, 30, 8, 20, 8, 60, 8, 75, 8, 62, 8, 12, 16, 300, 8, 1, 8, 17);
             CardImage image = SleepCard(3, new[] { Night.AddHours(1), Night },
-                Log(Profile(0x03, Night, 0x2991, 0xD807, 0xD009, 0x3000, 0x300B, 0xC00F), Profile(0x03, Night.AddHours(1), 0x0000, 0xA005)),
-                Log(Trend(0x04, Night, summary, 0x9002, 0xB003, 0xA00A), CardImage.Packet(0x02, CardImage.Seconds(Night.AddMinutes(10)), 5, 0x31, 0x42, 0x50)));
+                CardImage.Join(Profile(0x03, Night, 0x2991, 0xD807, 0xD009, 0x3000, 0x300B, 0xC00F), Profile(0x03, Night.AddHours(1), 0x0000, 0xA005)),
+                CardImage.Join(Trend(0x04, Night, summary, 0x9002, 0xB003, 0xA00A), CardImage.Packet(0x02, CardImage.Seconds(Night.AddMinutes(10)), 5, 0x31, 0x42, 0x50)));
 
             SmartAutoCPAPCDB cdb = Assert.IsType<SmartAutoCPAPCDB>(image.Read().CDB);
 
@@ -76,7 +76,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
                 ? Bits(4, 7, 10, 100, 10, 15, 4, 3, 4, 4, 8, 5, 8, 6, 8, 7, 8, 40, 8, 25, 8, 90, 12, 50, 6, 2, 6, 30, 8, 60, 8, 100, 8, 55, 8, 95)
                 : Bits(4, 7, 10, 100, 10, 15, 4, 3, 4, 4, 8, 5, 8, 6, 8, 7, 7, 40, 7, 25, 7, 90, 12, 50, 3, 5, 4, 9, 6, 2, 6, 30, 4, 2, 8, 60, 8, 100, 8, 55, 8, 95);
             CardImage image = SleepCard(version, new[] { Night, Night.AddHours(1) },
-                Log(Profile(profileCode, Night, 0x354E, 0x38B4, 0xF20C, 0xC802, 0xE01E), Profile(profileCode, Night.AddHours(1), 0xF286, 0xF304, 0x0000)),
+                CardImage.Join(Profile(profileCode, Night, 0x354E, 0x38B4, 0xF20C, 0xC802, 0xE01E), Profile(profileCode, Night.AddHours(1), 0xF286, 0xF304, 0x0000)),
                 Trend((byte)(profileCode + 1), Night, summary, 0xB005, 0xD80A));
 
             SleepDeviceCDB cdb = Cdb(image);
@@ -162,8 +162,8 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             DateTime t2 = Night.AddHours(1);
             DateTime t3 = Night.AddHours(2);
             CardImage image = SleepCard(8, new[] { Night, t2, t3 },
-                Log(Profile(0x07, Night, 0x3000, 0x3400, 0x3800), Profile(0x07, t2, 0x1C00, 0x1C00), Profile(0x07, t3, 0x3000)),
-                Log(Trend(0x08, Night, Mode(0)), Trend(0x08, t2.AddSeconds(-6), Mode(1)),
+                CardImage.Join(Profile(0x07, Night, 0x3000, 0x3400, 0x3800), Profile(0x07, t2, 0x1C00, 0x1C00), Profile(0x07, t3, 0x3000)),
+                CardImage.Join(Trend(0x08, Night, Mode(0)), Trend(0x08, t2.AddSeconds(-6), Mode(1)),
                     Trend(0x08, t2.AddSeconds(5), Mode(2)), Trend(0x08, t3, Mode(3))));
 
             PatientTherapyDeviceData ptd = image.Convert();
@@ -205,7 +205,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             byte[] spoiled = Profile(0x05, Night.AddHours(1), 0x0000);
             spoiled[spoiled.Length - 1] ^= 1;
             CardImage image = SleepCard(7, new[] { 0, 2, 3, 4, 6 }.Select(h => Night.AddHours(h)).ToArray(),
-                Log(Profile(0x05, Night, 0xFE0C, 0x0000), spoiled, Profile(0x05, Night.AddHours(2), 0x0000), Profile(0x05, Night.AddHours(2), 0x0000),
+                CardImage.Join(Profile(0x05, Night, 0xFE0C, 0x0000), spoiled, Profile(0x05, Night.AddHours(2), 0x0000), Profile(0x05, Night.AddHours(2), 0x0000),
                     Profile(0x05, Night.AddHours(3), 0x0000), Profile(0x05, Night.AddHours(3), 0x0400), Profile(0x05, Night.AddHours(4), 0x001C),
                     Profile(0x05, Night.AddHours(5), 0x0000), Profile(0x05, Night.AddHours(6), 0x0000)),
                 new byte[0]);
@@ -236,9 +236,9 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             CardImage image = SleepCard(3, new DateTime[0], new byte[0], new byte[0]);
             int profileHead = 0x5DFF - 6;
             int profileTail = image.Write(profileHead, Profile(0x03, Night, 0x0000, 0x0880, 0x1000), 0xB2E, 0x5DFF);
-            WriteControl(image, 2, profileHead - Ddcb, profileTail - Ddcb);
+            image.WriteControlCopies(Ddcb + 2, profileHead - Ddcb, profileTail - Ddcb);
             image.Write(0xB2D - 10, Histogram(3, Night), HistogramStart, 0xB2D);
-            WriteControl(image, 14, 0xB2D - 10 - Ddcb, 1);
+            image.WriteControlCopies(Ddcb + 14, 0xB2D - 10 - Ddcb, 1);
 
             SleepDeviceCDB cdb = Cdb(image);
 
@@ -304,23 +304,12 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             {
                 at = image.Write(at, Histogram(version, start));
             }
-            WriteControl(image, 14, HistogramStart - Ddcb, histograms.Length);
-            WriteLog(image, 2, smartAuto ? 0xB2E : 0x11DA, profileLog);
-            WriteLog(image, 26, smartAuto ? 0x5E00 : 0x530C, trendLog);
+            image.WriteControlCopies(Ddcb + 14, HistogramStart - Ddcb, histograms.Length);
+            image.WriteLog(Ddcb + 2, smartAuto ? 0xB2E : 0x11DA, profileLog);
+            image.WriteLog(Ddcb + 26, smartAuto ? 0x5E00 : 0x530C, trendLog);
             return image;
         }
 
-        private static void WriteLog(CardImage image, int control, int start, byte[] log)
-        {
-            image.Write(start, log);
-            WriteControl(image, control, start - Ddcb, start + log.Length - Ddcb);
-        }
-
-        private static void WriteControl(CardImage image, int control, int head, int tailOrCount)
-        {
-            image.WriteControlCopy(Ddcb + control, head, tailOrCount);
-            image.WriteControlCopy(Ddcb + control + 6, head, tailOrCount);
-        }
 
         // A histogram: time stamp, counters 0x100, 0x101, ... (SmartAuto 18 pressures x 8, SleepXPaP 22 pressures x 2 x 7), checksum.
         private static byte[] Histogram(byte version, DateTime start)
@@ -358,11 +347,6 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         private static SleepDeviceCDB Cdb(CardImage image)
         {
             return Assert.IsAssignableFrom<SleepDeviceCDB>(image.Read().CDB);
-        }
-
-        private static byte[] Log(params byte[][] packets)
-        {
-            return packets.SelectMany(p => p).ToArray();
         }
 
         private static List<byte> Words(IEnumerable<int> values)

@@ -34,7 +34,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             // Blower on 5 s in: mode 3, IPAP 11+4, EPAP 4+4, rise time 3, backup rate 12; then a full profile with Ti 112-100 and alarm bits 1, 8, 16, 64.
             byte[] blowerOn = Seven(58UL << 50 | 3UL << 43 | 11UL << 37 | 4UL << 32 | 3UL << 29 | 12UL << 23 | 5);
             byte[] full = Seven(12UL << 50 | 5UL << 45 | 6UL << 40 | 45UL << 32 | 9UL << 27 | 40UL << 20 | 15UL << 14 | 112UL << 7 | 0x59);
-            CardImage image = Card(version, CardImage.Packet(0x0B, T0, Join(blowerOn, full)), new byte[0]);
+            CardImage image = Card(version, CardImage.Packet(0x0B, T0, CardImage.Join(blowerOn, full)), new byte[0]);
 
             VentilatorCDBv1 cdb = Assert.IsType<VentilatorCDBv1>(image.Read().CDB);
 
@@ -56,7 +56,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         [Fact]
         public void VersionOneTransitionsGiveTheirStatesAndBlankDataOnlyMovesTheClock()
         {
-            byte[] log = Join(
+            byte[] log = CardImage.Join(
                 Seven(58UL << 50 | 0UL << 43 | 20UL << 37 | 6UL << 32 | 1UL << 29 | 8UL << 23),  // blower on, CPAP 6+4
                 Seven(57UL << 50 | 2UL << 43 | 7UL << 38 | 30),                                 // e-start 30 s on, alarm 2, apnea 7
                 Seven(20UL << 50 | 3UL << 45),                                                  // blank
@@ -86,10 +86,10 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         public void VersionOneLongTermLogGivesTrendSessionsAndQuestionnaires()
         {
             byte[] summary = Bits(10, 3, 6, 16, 9, 7, 70, 16, 10, 300, 26, 6, 14, 32, 5, 6, 37, 5, 8, 42, 5, 5, 47, 4, 10, 51, 7, 35, 72, 8, 50);
-            byte[] trend = CardImage.Packet(0x0C, T0, Join(new byte[] { 0x20, 0x02, 0x00, 0x04, 0xFF }, summary));
+            byte[] trend = CardImage.Packet(0x0C, T0, CardImage.Join(new byte[] { 0x20, 0x02, 0x00, 0x04, 0xFF }, summary));
             byte[] questionnaire = CardImage.Packet(0x0D, T0 + 3600, 5, 0x12, 0x34, 0x50);
             byte[] usageOnly = CardImage.Packet(0x0C, T0 + 7200, 0x00, 0x02);  // the payload ends before the checksum
-            CardImage image = Card(10, new byte[0], Join(trend, questionnaire, usageOnly));
+            CardImage image = Card(10, new byte[0], CardImage.Join(trend, questionnaire, usageOnly));
 
             VentilatorCDBv1 cdb = Assert.IsType<VentilatorCDBv1>(image.Read().CDB);
 
@@ -116,7 +116,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         public void VersionTwoCardGivesNineByteRecordsAndTrendSummaryTwo()
         {
             // Fields as (first bit, bit count, value): blower on 10 s on; full profile; transition 59 40 s on; blank; transition 60 5 s on.
-            byte[] profile = Join(
+            byte[] profile = CardImage.Join(
                 Bits(9, 0, 6, 58, 9, 5, 2, 14, 5, 2, 19, 5, 16, 24, 3, 3, 27, 6, 5, 33, 5, 1, 38, 5, 4, 56, 16, 10),
                 Bits(9, 0, 6, 10, 6, 5, 2, 11, 5, 7, 16, 8, 12, 24, 5, 3, 29, 7, 18, 36, 6, 33, 42, 7, 105, 49, 7, 0x21, 56, 6, 9, 62, 1, 1, 65, 1, 1, 66, 6, 6),
                 Bits(9, 0, 6, 59, 6, 7, 8, 13, 5, 3, 18, 6, 1, 56, 16, 40),
@@ -124,7 +124,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
                 Bits(9, 0, 6, 60, 56, 16, 5));
             byte[] summary = Bits(19, 3, 6, 14, 9, 7, 55, 16, 10, 12, 26, 6, 10, 32, 5, 3, 37, 5, 9, 42, 5, 7, 47, 5, 13, 52, 7, 20, 59, 5, 12,
                 72, 8, 42, 80, 5, 6, 85, 5, 16, 90, 7, 9, 97, 7, 4, 104, 5, 11, 109, 5, 8, 114, 10, 75, 124, 8, 6, 132, 8, 3, 140, 6, 17);
-            CardImage image = Card(12, CardImage.Packet(0x0B, T0, profile), CardImage.Packet(0x0E, T0 + 600, Join(new byte[] { 0x60, 0x01, 0xFF }, summary)));
+            CardImage image = Card(12, CardImage.Packet(0x0B, T0, profile), CardImage.Packet(0x0E, T0 + 600, CardImage.Join(new byte[] { 0x60, 0x01, 0xFF }, summary)));
 
             VentilatorCDBv2 cdb = Assert.IsType<VentilatorCDBv2>(image.Read().CDB);
 
@@ -163,7 +163,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         public void VersionThreeCardGivesEightByteRecordsAndTrendSummaryThree()
         {
             // Blower on 4 s on; full profile; transition 57 30 s on; blank; transition 60 10 s on; then the end marker.
-            byte[] profile = Join(
+            byte[] profile = CardImage.Join(
                 Bits(8, 0, 6, 58, 48, 16, 4),
                 Bits(8, 0, 6, 2, 6, 5, 8, 11, 5, 1, 16, 5, 6, 21, 8, 0x21, 29, 1, 1, 32, 1, 1, 33, 6, 12, 39, 7, 40, 46, 5, 3, 51, 5, 9, 56, 8, 1),
                 Bits(8, 0, 6, 57, 6, 8, 8, 14, 8, 1, 48, 16, 30),
@@ -174,7 +174,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             byte[] summary = Bits(20, 3, 2, 2, 5, 5, 21, 10, 5, 1, 15, 5, 11, 20, 5, 3, 25, 5, 12, 30, 5, 10, 35, 7, 44, 42, 7, 7, 49, 7, 2,
                 56, 8, 5, 64, 8, 6, 72, 8, 7, 80, 8, 1, 88, 8, 2, 96, 8, 3, 104, 8, 4, 112, 10, 33, 122, 5, 6, 127, 5, 9, 132, 6, 17,
                 138, 5, 8, 143, 5, 4, 148, 5, 6, 153, 5, 5);
-            CardImage image = Card(14, CardImage.Packet(0x10, T0, profile), CardImage.Packet(0x11, T0 + 900, Join(new byte[] { 0xFF }, summary)));
+            CardImage image = Card(14, CardImage.Packet(0x10, T0, profile), CardImage.Packet(0x11, T0 + 900, CardImage.Join(new byte[] { 0xFF }, summary)));
 
             VentilatorCDBv3 cdb = Assert.IsType<VentilatorCDBv3>(image.Read().CDB);
 
@@ -208,13 +208,13 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         [Fact]
         public void ConvertGivesTrendSummariesToTheirProfileSessionsAndMinuteVentilation()
         {
-            byte[] profile = Join(
+            byte[] profile = CardImage.Join(
                 Seven(58UL << 50 | 1UL << 43 | 16UL << 37 | 6UL << 32),
                 Seven(16UL << 50 | 6UL << 45 | 4UL << 40 | 50UL << 32 | 16UL << 14 | 20UL << 7));
             // One trend 5 s before the profile session (it gives that session its summary), one a day later (a session of its own).
-            byte[] near = CardImage.Packet(0x0C, T0 - 5, Join(new byte[] { 0xFF }, Bits(10, 3, 6, 16, 47, 4, 1, 72, 8, 50)));
-            byte[] later = CardImage.Packet(0x0C, T0 + 86400, Join(new byte[] { 0x20, 0x04, 0xFF }, Bits(10, 3, 6, 20, 47, 4, 1, 72, 8, 30)));
-            CardImage image = Card(10, CardImage.Packet(0x0B, T0, profile), Join(near, later));
+            byte[] near = CardImage.Packet(0x0C, T0 - 5, CardImage.Join(new byte[] { 0xFF }, Bits(10, 3, 6, 16, 47, 4, 1, 72, 8, 50)));
+            byte[] later = CardImage.Packet(0x0C, T0 + 86400, CardImage.Join(new byte[] { 0x20, 0x04, 0xFF }, Bits(10, 3, 6, 20, 47, 4, 1, 72, 8, 30)));
+            CardImage image = Card(10, CardImage.Packet(0x0B, T0, profile), CardImage.Join(near, later));
 
             PatientTherapyDeviceData ptd = image.Convert();
 
@@ -232,7 +232,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         [Fact]
         public void ACopyTwoStandsInForABadCopyOne()
         {
-            byte[] trend = CardImage.Packet(0x0C, T0 + 600, Join(new byte[] { 0xFF }, Bits(10, 47, 4, 1)));
+            byte[] trend = CardImage.Packet(0x0C, T0 + 600, CardImage.Join(new byte[] { 0xFF }, Bits(10, 47, 4, 1)));
             CardImage image = Card(6, CardImage.Packet(0x0B, T0, Seven(10UL << 50)), trend);
             // Both copy 1s point at empty logs: the profile one has a bad checksum, the long-term one a valid flag of 0.
             image.WriteControlCopy(ProfileControl, ProfileStart - CardImage.CdbStart, ProfileStart - CardImage.CdbStart);
@@ -277,7 +277,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         {
             byte[] bad = CardImage.Packet(0x0B, T0 + 7200, Seven(10UL << 50));
             bad[bad.Length - 1]++;
-            byte[] log = Join(
+            byte[] log = CardImage.Join(
                 CardImage.Packet(0x0B, T0, Seven(10UL << 50)),
                 CardImage.Packet(0x0B, T0, Seven(10UL << 50)),          // the same packet again: dropped
                 CardImage.Packet(0x0B, T0 + 3600, Seven(10UL << 50)),
@@ -315,23 +315,11 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         private static CardImage Card(byte version, byte[] profileLog, byte[] longTermLog)
         {
             CardImage image = new CardImage(version, CardImage.CdbStart, CardImage.CardEnd);
-            WriteLog(image, ProfileControl, ProfileStart, profileLog);
-            WriteLog(image, LongTermControl, version >= 12 ? V2LongTermStart : V1LongTermStart, longTermLog);
+            image.WriteLog(ProfileControl, ProfileStart, profileLog);
+            image.WriteLog(LongTermControl, version >= 12 ? V2LongTermStart : V1LongTermStart, longTermLog);
             return image;
         }
 
-        private static void WriteLog(CardImage image, int control, int start, byte[] log)
-        {
-            image.Write(start, log);
-            int head = start - CardImage.CdbStart;
-            image.WriteControlCopy(control, head, head + log.Length);
-            image.WriteControlCopy(control + 6, head, head + log.Length);
-        }
-
-        private static byte[] Join(params byte[][] parts)
-        {
-            return parts.SelectMany(p => p).ToArray();
-        }
 
         /// <summary>
         /// A V1 record: a 56-bit value, big-endian.

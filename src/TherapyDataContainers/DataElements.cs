@@ -22,7 +22,6 @@ namespace CalveLin.TherapyDataContainers
             /// <summary>Inspiratory pressure relief level.</summary>
             IPRLevel,
 
-            /// <summary>Whether the ramp is enabled.</summary>
             RampEnabled,
 
             /// <summary>Lowest IPAP, in cmH2O.</summary>
@@ -37,7 +36,6 @@ namespace CalveLin.TherapyDataContainers
             /// <summary>Highest EPAP, in cmH2O.</summary>
             MaxEPAP,
 
-            /// <summary>IPAP high limit.</summary>
             IPAPHighLimit,
 
             /// <summary>Longest inspiratory time, in seconds.</summary>
@@ -73,7 +71,6 @@ namespace CalveLin.TherapyDataContainers
             /// <summary>Lowest pressure support.</summary>
             MinPS,
 
-            /// <summary>Smart start level.</summary>
             SmartStartLevel,
 
             /// <summary>Fixed backup respiratory rate.</summary>

@@ -5,7 +5,6 @@ namespace CalveLin.TherapyDataContainers
     /// </summary>
     public enum DeviceDataSource
     {
-        /// <summary>Not known.</summary>
         NotSet,
 
         /// <summary>A simple-compliance smart card.</summary>
@@ -38,7 +37,6 @@ namespace CalveLin.TherapyDataContainers
         /// <summary>A ventilator card, CDB version 14.</summary>
         SmartCardV3Vent,
 
-        /// <summary>A device's long-term trend log.</summary>
         TherapyDeviceLongTermTrend
     }
 }

@@ -5,10 +5,8 @@ namespace CalveLin.TherapyDataContainers
     /// </summary>
     public enum InteractionTypes
     {
-        /// <summary>Read from a smart card.</summary>
         SmartCard,
 
-        /// <summary>A simple-compliance event card data block.</summary>
         SimpleComplianceEventCDB,
 
         /// <summary>A SmartAuto CPAP card data block.</summary>

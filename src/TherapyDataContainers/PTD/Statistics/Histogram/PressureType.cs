@@ -5,13 +5,10 @@ namespace CalveLin.TherapyDataContainers.PTD.Statistics.Histogram
     /// </summary>
     public enum PressureType
     {
-        /// <summary>CPAP pressure.</summary>
         Cpap = 0,
 
-        /// <summary>Inspiratory pressure.</summary>
         Ipap = 1,
 
-        /// <summary>Expiratory pressure.</summary>
         Epap = 2,
 
         /// <summary>End-exhalation pressure: the CPAP pressure.</summary>

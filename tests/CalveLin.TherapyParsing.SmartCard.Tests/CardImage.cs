@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using CalveLin.TherapyDataContainers.DataParsing.SmartCard;
 using CalveLin.TherapyDataContainers.PTD;
+using CalveLin.TherapyDataContainers.PTD.Events;
 using CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardBlocks;
 
 namespace CalveLin.TherapyParsing.SmartCard.Tests
@@ -19,6 +21,11 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         public const int CardEnd = 0x7FFF;
 
         public static readonly DateTime Epoch = new DateTime(1970, 1, 1);
+
+        /// <summary>
+        /// The evening that the tests' sessions start from.
+        /// </summary>
+        public static readonly DateTime Night = new DateTime(2024, 3, 1, 22, 0, 0);
 
         public readonly byte[] Data;
 
@@ -174,6 +181,46 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             return sum;
         }
 
+        /// <summary>
+        /// Packs (bit count, value) pairs into one bit stream, most significant bit first.
+        /// </summary>
+        public static byte[] Bits(params int[] widthsAndValues)
+        {
+            List<byte> bytes = new List<byte>();
+            int bit = 0;
+            for (int i = 0; i < widthsAndValues.Length; i += 2)
+            {
+                for (int k = widthsAndValues[i] - 1; k >= 0; k--, bit++)
+                {
+                    if (bit % 8 == 0)
+                    {
+                        bytes.Add(0);
+                    }
+                    if (((widthsAndValues[i + 1] >> k) & 1) == 1)
+                    {
+                        bytes[bytes.Count - 1] |= (byte)(0x80 >> (bit % 8));
+                    }
+                }
+            }
+            return bytes.ToArray();
+        }
+
+        /// <summary>
+        /// A session's events as Type@seconds[=value][~duration], each setting prefixed with "set ", separated by spaces.
+        /// </summary>
+        public static string Events(TherapySession session)
+        {
+            return string.Join(" ", session.EventLog.Select(Describe));
+        }
+
+        /// <summary>
+        /// A value as the tests write it: a float with at most three decimals, anything else in the invariant culture.
+        /// </summary>
+        public static string Text(object value)
+        {
+            return value is float f ? f.ToString("0.###", CultureInfo.InvariantCulture) : System.Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+
         public SmartCardTypeZero Read()
         {
             return (SmartCardTypeZero)SmartCardFactory.Create(Data);
@@ -184,6 +231,21 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             PatientTherapyDeviceData ptd = new PatientTherapyDeviceData();
             new SmartCardFactory().Convert(ptd, Read());
             return ptd;
+        }
+
+        private static string Describe(DeviceEvent e)
+        {
+            string at = "@" + Text(e.EventRelativeTime.TotalSeconds);
+            string text = e switch
+            {
+                SettingsChangeEvent setting => "set " + setting.Type + at + "=" + Text(setting.Setting),
+                PressureChangeEvent pressure => pressure.Type + at + "=" + Text(pressure.Pressure),
+                FlowEvent flow => flow.Type + at + "=" + Text(flow.Value),
+                TherapyEvent therapy => therapy.Type + at + (therapy.Value != 0 ? "=" + Text(therapy.Value) : ""),
+                StateChangeEvent state => state.Type + at,
+                _ => e.GetType().Name + at
+            };
+            return e.Duration > TimeSpan.Zero ? text + "~" + Text(e.Duration.TotalSeconds) : text;
         }
 
         private static void Escape(List<byte> written, byte value, ref byte checksum)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using CalveLin.TherapyDataContainers;
 using CalveLin.TherapyDataContainers.DataParsing.SmartCard.SmartCardCDBlocks;
@@ -17,7 +16,6 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
     {
         private const byte TherapySession = 0x01;
         private const byte Questionnaire = 0x02;
-        private static readonly DateTime Night = new DateTime(2024, 3, 1, 22, 0, 0);
 
         // CPAP (1 cmH2O steps), AutoOn: pressure 10; ramp start +5 min, pressure 12 +30 min, ramp end +10 min; AutoOff after 300 min.
         private static readonly byte[] Cpap = { 0x01, 0x03, 10, 0x03, 5, 0x01, 12, 30, 0x04, 10, 0x7F, 0x03, 0x01, 0x2C };
@@ -34,16 +32,16 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
 
             Assert.Equal(4, cdb.Sessions.Count);
             AssertSession(cdb.Sessions[0], 0, TherapyModes.CPAP, SessionStartConditions.AutoOn, SessionStopConditions.AutoOff, 300,
-                "CP 10 @0", "PrescribedCPAP 10 @0", "DeviceOn @0", "SessionStart @0", "SessionRampStart @5", "PrescribedCPAP 12 @35", "SessionRampEnd @45");
+                "set CP@0=10 PrescribedCPAP@0=10 DeviceOn@0 SessionStart@0 SessionRampStart@300 PrescribedCPAP@2100=12 SessionRampEnd@2700");
             AssertSession(cdb.Sessions[1], 1, TherapyModes.BiLevel, SessionStartConditions.ManualButtonPress, SessionStopConditions.SerialCommand, 280,
-                "IPAP 15 @0", "PrescribedIPAP 15 @0", "EPAP 8 @0", "PrescribedEPAP 8 @0", "DeviceOn @0", "SessionStart @0",
-                "PrescribedIPAP 16 @20", "PrescribedEPAP 9 @20", "SessionRampStart @276");
+                "set IPAP@0=15 PrescribedIPAP@0=15 set EPAP@0=8 PrescribedEPAP@0=8 DeviceOn@0 SessionStart@0 "
+                + "PrescribedIPAP@1200=16 PrescribedEPAP@1200=9 SessionRampStart@16560");
             AssertSession(cdb.Sessions[2], 2, TherapyModes.AutoCPAP, SessionStartConditions.SerialCommand, SessionStopConditions.TherapyStopped, 60,
-                "AutoCPAPMin 40 @0", "AutoCPAPMax 150 @0", "PrescribedCPAP 40 @0", "DeviceOn @0", "SessionStart @0",
-                "PrescribedCPAP 8.5 @10", "AutoCPAPMin 45 @15", "AutoCPAPMax 140 @20");
+                "set AutoCPAPMin@0=40 set AutoCPAPMax@0=150 PrescribedCPAP@0=40 DeviceOn@0 SessionStart@0 "
+                + "PrescribedCPAP@600=8.5 set AutoCPAPMin@900=45 set AutoCPAPMax@1200=140");
             AssertSession(cdb.Sessions[3], 3, TherapyModes.CPAPCFLEX, SessionStartConditions.TherapyRestored, SessionStopConditions.ManualButtonPress, 90,
-                "CP 10.5 @0", "PrescribedCPAP 10.5 @0", "FlexComfort 2 @0", "Humidity 3 @0", "DeviceOn @0", "SessionStart @0",
-                "FlexComfort 3 @15", "Humidity 4 @20", "PrescribedCPAP 11 @30");
+                "set CP@0=10.5 PrescribedCPAP@0=10.5 set FlexComfort@0=2 set Humidity@0=3 DeviceOn@0 SessionStart@0 "
+                + "set FlexComfort@900=3 set Humidity@1200=4 PrescribedCPAP@1800=11");
         }
 
         [Theory]
@@ -71,20 +69,20 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
 
             SimpleComplianceEventCDB cdb = (SimpleComplianceEventCDB)image.Read().CDB;
 
-            Assert.Equal(new[] { Night, Night.AddDays(1) }, cdb.Sessions.Select(s => s.SessionStartTime));
+            Assert.Equal(new[] { CardImage.Night, CardImage.Night.AddDays(1) }, cdb.Sessions.Select(s => s.SessionStartTime));
             Assert.All(cdb.Sessions, s => Assert.Equal(7, s.EventLog.Count));
         }
 
         [Fact]
         public void AQuestionnairePacketGivesItsAnswers()
         {
-            byte[] questionnaire = CardImage.Packet(Questionnaire, CardImage.Seconds(Night.AddHours(9)), 5, 0x12, 0x34, 0x50);
+            byte[] questionnaire = CardImage.Packet(Questionnaire, CardImage.Seconds(CardImage.Night.AddHours(9)), 5, 0x12, 0x34, 0x50);
 
             SimpleComplianceEventCDB cdb = ReadLog(1, Session(0, Cpap), questionnaire);
 
             Assert.Single(cdb.Sessions);
             FOSQData fosq = Assert.Single(cdb.Questionnaires.Questionnaires);
-            Assert.Equal(Night.AddHours(9), fosq.TimeStamp);
+            Assert.Equal(CardImage.Night.AddHours(9), fosq.TimeStamp);
             Assert.Equal(new[] { 1, 2, 3, 4, 5 }, fosq.Questions.Select(q => q.QuestionNumber));
             Assert.Equal(new[] { 1, 2, 3, 4, 5 }, fosq.Questions.Select(q => q.Answer));
         }
@@ -98,7 +96,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
 
             SimpleComplianceEventCDB cdb = ReadLog(1, Session(0, Cpap), spoiled, tooShort, Session(2, Cpap));
 
-            Assert.Equal(new[] { Night, Night.AddDays(2) }, cdb.Sessions.Select(s => s.SessionStartTime));
+            Assert.Equal(new[] { CardImage.Night, CardImage.Night.AddDays(2) }, cdb.Sessions.Select(s => s.SessionStartTime));
             Assert.Equal(2, cdb.InvalidSessions.Count);
             Assert.All(cdb.InvalidSessions, s => Assert.Equal(SessionErrorStatus.InvalidSequenceNumber, s.ErrorStatus));
         }
@@ -108,7 +106,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         [InlineData(false, 0)]
         public void APacketThatRepeatsATimeStampIsDropped(bool sameContent, int sessionsKept)
         {
-            byte[] repeat = sameContent ? Session(0, Cpap) : CardImage.Packet(TherapySession, CardImage.Seconds(Night), Cpap.Take(Cpap.Length - 1).Append((byte)0x2D).ToArray());
+            byte[] repeat = sameContent ? Session(0, Cpap) : CardImage.Packet(TherapySession, CardImage.Seconds(CardImage.Night), Cpap.Take(Cpap.Length - 1).Append((byte)0x2D).ToArray());
 
             SimpleComplianceEventCDB cdb = ReadLog(1, Session(0, Cpap), repeat);
 
@@ -133,21 +131,21 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         [Fact]
         public void ConvertJoinsAnAutoOnSessionToTheOneBeforeItOnVersion9()
         {
-            byte[] first = CardImage.Packet(TherapySession, CardImage.Seconds(Night), 0x01, 0x01, 10, 0x7F, 0x03, 0x00, 60);
-            byte[] second = CardImage.Packet(TherapySession, CardImage.Seconds(Night.AddMinutes(90)), 0x01, 0x03, 11, 0x7F, 0x01, 0x00, 30);
+            byte[] first = CardImage.Packet(TherapySession, CardImage.Seconds(CardImage.Night), 0x01, 0x01, 10, 0x7F, 0x03, 0x00, 60);
+            byte[] second = CardImage.Packet(TherapySession, CardImage.Seconds(CardImage.Night.AddMinutes(90)), 0x01, 0x03, 11, 0x7F, 0x01, 0x00, 30);
 
             PatientTherapyDeviceData ptd = LogImage(9, first, second).Convert();
 
             TherapySession session = Assert.Single(ptd.Sessions);
             Assert.Equal(DeviceDataSource.Modem, session.DataSource);
             Assert.Equal(TimeSpan.FromMinutes(120), session.Duration);
-            Assert.Equal(new[] { "CP 10 @0", "PrescribedCPAP 10 @0", "DeviceOn @0", "SessionStart @0", "PatientDisconnect @60", "PatientConnect @90",
-                "CP 11 @90", "PrescribedCPAP 11 @90", "DeviceOn @90", "SessionStart @90" }, session.EventLog.Select(Describe));
+            Assert.Equal("set CP@0=10 PrescribedCPAP@0=10~5400 DeviceOn@0 SessionStart@0 PatientDisconnect@3600 PatientConnect@5400 "
+                + "set CP@5400=11 PrescribedCPAP@5400=11~1800 DeviceOn@5400 SessionStart@5400", CardImage.Events(session));
         }
 
         private static byte[] Session(int day, byte[] payload)
         {
-            return CardImage.Packet(TherapySession, CardImage.Seconds(Night.AddDays(day)), payload);
+            return CardImage.Packet(TherapySession, CardImage.Seconds(CardImage.Night.AddDays(day)), payload);
         }
 
         private static CardImage LogImage(byte cdbVersion, params byte[][] packets)
@@ -163,22 +161,15 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             return (SimpleComplianceEventCDB)LogImage(cdbVersion, packets).Read().CDB;
         }
 
-        private static void AssertSession(TherapySession session, int day, TherapyModes mode, SessionStartConditions start, SessionStopConditions stop, int minutes, params string[] events)
+        private static void AssertSession(TherapySession session, int day, TherapyModes mode, SessionStartConditions start, SessionStopConditions stop, int minutes, string events)
         {
-            Assert.Equal(Night.AddDays(day), session.SessionStartTime);
+            Assert.Equal(CardImage.Night.AddDays(day), session.SessionStartTime);
             Assert.Equal(mode, session.TherapyMode);
             Assert.Equal(DeviceDataSource.SmartCard, session.DataSource);
             Assert.Equal(start, session.StartCondition);
             Assert.Equal(stop, session.StopCondition);
             Assert.Equal(TimeSpan.FromMinutes(minutes), session.Duration);
-            Assert.Equal(events, session.EventLog.Select(Describe));
-        }
-
-        private static string Describe(DeviceEvent e)
-        {
-            string value = e is PressureChangeEvent p ? " " + p.Pressure.ToString(CultureInfo.InvariantCulture)
-                : e is SettingsChangeEvent s ? " " + s.Setting.ToString(CultureInfo.InvariantCulture) : string.Empty;
-            return e.GetType().GetProperty("Type").GetValue(e) + value + " @" + e.EventRelativeTime.TotalMinutes.ToString(CultureInfo.InvariantCulture);
+            Assert.Equal(events, CardImage.Events(session));
         }
     }
 }

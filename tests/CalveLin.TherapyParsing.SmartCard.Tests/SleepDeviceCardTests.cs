@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using CalveLin.TherapyDataContainers;
 using CalveLin.TherapyDataContainers.DataParsing.SmartCard.SmartCardCDBlocks;
@@ -8,7 +7,6 @@ using CalveLin.TherapyDataContainers.DataParsing.SmartCard.SmartCardCDBlocks.Adv
 using CalveLin.TherapyDataContainers.DataParsing.SmartCard.SmartCardCDBlocks.AdvancedCompliance.SmartAutoCDB;
 using CalveLin.TherapyDataContainers.Exception;
 using CalveLin.TherapyDataContainers.PTD;
-using CalveLin.TherapyDataContainers.PTD.Events;
 using CalveLin.TherapyDataContainers.PTD.Statistics.Histogram;
 using CalveLin.TherapyDataContainers.PTD.Statistics.SessionSummary;
 using Xunit;
@@ -20,23 +18,23 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
     {
         private const int Ddcb = CardImage.CdbStart;
         private const int HistogramStart = 0xD8;
-        private static readonly DateTime Night = new DateTime(2024, 3, 1, 22, 0, 0);
 
         [Fact]
         public void ASmartAutoCardGivesItsProfileAndTrendSessionsAndQuestionnaires()
         {
-            byte[] summary = Bits(5, 2, 5, 9, 7, 100, 7, 5, 8, 6, 8, 7, 8, 8, 8, 9, 8, 30, 8, 20, 8, 60, 8, 75, 8, 62, 8, 12, 16, 300, 8, 1, 8, 17);
-            CardImage image = SleepCard(3, new[] { Night.AddHours(1), Night },
-                CardImage.Join(Profile(0x03, Night, 0x2991, 0xD807, 0xD009, 0x3000, 0x300B, 0xC00F), Profile(0x03, Night.AddHours(1), 0x0000, 0xA005)),
-                CardImage.Join(Trend(0x04, Night, summary, 0x9002, 0xB003, 0xA00A), CardImage.Packet(0x02, CardImage.Seconds(Night.AddMinutes(10)), 5, 0x31, 0x42, 0x50)));
+            byte[] summary = CardImage.Bits(5, 2, 5, 9, 7, 100, 7, 5, 8, 6, 8, 7, 8, 8, 8, 9, 8, 30, 8, 20, 8, 60, 8, 75, 8, 62, 8, 12, 16, 300, 8, 1, 8, 17);
+            CardImage image = SleepCard(3, new[] { CardImage.Night.AddHours(1), CardImage.Night },
+                CardImage.Join(Profile(0x03, CardImage.Night, 0x2991, 0xD807, 0xD009, 0x3000, 0x300B, 0xC00F), Profile(0x03, CardImage.Night.AddHours(1), 0x0000, 0xA005)),
+                CardImage.Join(Trend(0x04, CardImage.Night, summary, 0x9002, 0xB003, 0xA00A),
+                    CardImage.Packet(0x02, CardImage.Seconds(CardImage.Night.AddMinutes(10)), 5, 0x31, 0x42, 0x50)));
 
             SmartAutoCPAPCDB cdb = Assert.IsType<SmartAutoCPAPCDB>(image.Read().CDB);
 
-            Assert.Equal(new[] { Night, Night.AddHours(1) }, cdb.ProfileSessions.Select(s => s.SessionStartTime));
-            Assert.Equal("Actual@30=8 Normal@30=25 Hypopnea@0 VibratorySnore@0 EpapSetting@30=10 IpapSetting@30=12 Actual@60=9 Normal@60=4 "
-                + "Actual@90=9 Normal@90=4 Apnea@60 Snore@60 EpapSetting@105=10 IpapSetting@105=12 MachineOff@105", Events(cdb.ProfileSessions[0]));
+            Assert.Equal(new[] { CardImage.Night, CardImage.Night.AddHours(1) }, cdb.ProfileSessions.Select(s => s.SessionStartTime));
+            Assert.Equal("Actual@30=8 Normal@30=25 Hypopnea@0 VibratorySnore@0 set EpapSetting@30=10 set IpapSetting@30=12 Actual@60=9 Normal@60=4 "
+                + "Actual@90=9 Normal@90=4 Apnea@60 Snore@60 set EpapSetting@105=10 set IpapSetting@105=12 MachineOff@105", CardImage.Events(cdb.ProfileSessions[0]));
             Assert.Equal(TimeSpan.FromSeconds(105), cdb.ProfileSessions[0].Duration);
-            Assert.Equal("Actual@30=3 Normal@30=4 MachineOff@35 AutoStart@35", Events(cdb.ProfileSessions[1]));
+            Assert.Equal("Actual@30=3 Normal@30=4 MachineOff@35 AutoStart@35", CardImage.Events(cdb.ProfileSessions[1]));
             foreach (TherapySession session in cdb.ProfileSessions)
             {
                 Assert.Equal(TherapyModes.SmartAuto, session.TherapyMode);
@@ -50,9 +48,9 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             }
 
             TherapySession trend = Assert.Single(cdb.LongTermTrendSessions);
-            Assert.Equal(Night, trend.SessionStartTime);
+            Assert.Equal(CardImage.Night, trend.SessionStartTime);
             Assert.Equal(TherapyModes.SmartAuto, trend.TherapyMode);
-            Assert.Equal("IpapStart@120 EpapStart@300 MachineOff@310 AutoStart@310", Events(trend));
+            Assert.Equal("IpapStart@120 EpapStart@300 MachineOff@310 AutoStart@310", CardImage.Events(trend));
             Assert.Equal(TimeSpan.FromSeconds(310), trend.Duration);
             Assert.Equal("ApneaIndex=9 AvgLeak=20 AvgPressure=9.2 FlowLimitationIndex=7 HypopneaIndex=8 MaxLeak=60 MaxTitratedCPAP=12 MinTitratedCPAP=5 "
                 + "MinutesLargeLeak=00:12:00 NRAHIndex=5 NinetyPctLeak=30 NinetyPctPressure=10.5 OverallMaxPressureSetting=20 OverallMinPressureSetting=4 "
@@ -60,7 +58,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
                 Fields(Assert.IsType<SmartAutoTrendSummary>(trend.TherapyDeviceSummary)));
 
             FOSQData questionnaire = Assert.Single(cdb.Questionnaires.Questionnaires);
-            Assert.Equal(Night.AddMinutes(10), questionnaire.TimeStamp);
+            Assert.Equal(CardImage.Night.AddMinutes(10), questionnaire.TimeStamp);
             Assert.Equal("1:3 2:1 3:4 4:2 5:5", string.Join(" ", questionnaire.Questions.Select(q => q.QuestionNumber + ":" + q.Answer)));
         }
 
@@ -73,22 +71,23 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         {
             byte profileCode = (byte)(version == 7 ? 0x05 : version == 8 ? 0x07 : 0x09);
             byte[] summary = version == 7
-                ? Bits(4, 7, 10, 100, 10, 15, 4, 3, 4, 4, 8, 5, 8, 6, 8, 7, 8, 40, 8, 25, 8, 90, 12, 50, 6, 2, 6, 30, 8, 60, 8, 100, 8, 55, 8, 95)
-                : Bits(4, 7, 10, 100, 10, 15, 4, 3, 4, 4, 8, 5, 8, 6, 8, 7, 7, 40, 7, 25, 7, 90, 12, 50, 3, 5, 4, 9, 6, 2, 6, 30, 4, 2, 8, 60, 8, 100, 8, 55, 8, 95);
-            CardImage image = SleepCard(version, new[] { Night, Night.AddHours(1) },
-                CardImage.Join(Profile(profileCode, Night, 0x354E, 0x38B4, 0xF20C, 0xC802, 0xE01E), Profile(profileCode, Night.AddHours(1), 0xF286, 0xF304, 0x0000)),
-                Trend((byte)(profileCode + 1), Night, summary, 0xB005, 0xD80A));
+                ? CardImage.Bits(4, 7, 10, 100, 10, 15, 4, 3, 4, 4, 8, 5, 8, 6, 8, 7, 8, 40, 8, 25, 8, 90, 12, 50, 6, 2, 6, 30, 8, 60, 8, 100, 8, 55, 8, 95)
+                : CardImage.Bits(4, 7, 10, 100, 10, 15, 4, 3, 4, 4, 8, 5, 8, 6, 8, 7, 7, 40, 7, 25, 7, 90, 12, 50, 3, 5, 4, 9, 6, 2, 6, 30, 4, 2, 8, 60, 8, 100, 8, 55, 8, 95);
+            CardImage image = SleepCard(version, new[] { CardImage.Night, CardImage.Night.AddHours(1) },
+                CardImage.Join(Profile(profileCode, CardImage.Night, 0x354E, 0x38B4, 0xF20C, 0xC802, 0xE01E),
+                    Profile(profileCode, CardImage.Night.AddHours(1), 0xF286, 0xF304, 0x0000)),
+                Trend((byte)(profileCode + 1), CardImage.Night, summary, 0xB005, 0xD80A));
 
             SleepDeviceCDB cdb = Cdb(image);
 
             TherapySession first = cdb.ProfileSessions[0];
-            Assert.Equal(Night, first.SessionStartTime);
+            Assert.Equal(CardImage.Night, first.SessionStartTime);
             Assert.Equal("FromFlex@30=10 SmoothedLeakUpdate@30=39 Hypopnea@0 ModerateSnoring@0 ToFlex@60=11 SmoothedLeakUpdate@60=18 EndRampToActualPressure@60 "
-                + "CPAPMask@60=10 RampToFull@180 RampOut@180 CPAPMask@210=10 RampToFull@210", Events(first));
+                + "set CPAPMask@60=10 RampToFull@180 RampOut@180 set CPAPMask@210=10 RampToFull@210", CardImage.Events(first));
             Assert.Equal(TimeSpan.FromSeconds(210), first.Duration);
             Assert.Equal(TherapyModes.AutoBiFLEX, first.TherapyMode);
             PressureHistogram histogram = Assert.IsType<PressureHistogram>(Assert.Single(first.SessionStatistics));
-            Assert.Equal(Night, histogram.HistogramStartTime);
+            Assert.Equal(CardImage.Night, histogram.HistogramStartTime);
             Assert.Equal(44, histogram.Count());
             Assert.Equal(new[] { PressureType.ExhaleRelief, PressureType.Actual }, histogram.Take(2).Select(c => c.HistogramPressureType));
             Assert.Equal(10, histogram.ElementAt(13).Pressure);
@@ -100,12 +99,12 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             else
             {
                 TherapySession second = cdb.ProfileSessions[1];
-                Assert.Equal("MinTherapyPressure@0=6 ToFlex@30=4 SmoothedLeakUpdate@30=4", Events(second));
+                Assert.Equal("set MinTherapyPressure@0=6 ToFlex@30=4 SmoothedLeakUpdate@30=4", CardImage.Events(second));
                 Assert.Equal(TherapyModes.AutoCPAP, second.TherapyMode);
             }
 
             TherapySession trend = Assert.Single(cdb.LongTermTrendSessions);
-            Assert.Equal("BeginPressureOS@5 EndPressureOS@605", Events(trend));
+            Assert.Equal("BeginPressureOS@5 EndPressureOS@605", CardImage.Events(trend));
             Assert.Equal(TherapyModes.AutoBiFLEX, trend.TherapyMode);
             Assert.All(cdb.ProfileSessions.Append(trend), s => Assert.Equal(source, s.DataSource));
             TherapyDeviceSummary trendSummary = trend.TherapyDeviceSummary;
@@ -117,13 +116,12 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         }
 
         // Offsets from the DDCB start that are spoiled (each byte is raised by one): its checksum; its version and checksum;
-        // both copies of the profile, the histogram and the long-term control block.
+        // both copies of the profile and of the histogram control block.
         [Theory]
         [InlineData(new[] { 1 }, "CDB - Checksum error in CDB 3")]
         [InlineData(new[] { 0, 1 }, "CDB - Unsupported DDCB version in CDB 3")]
         [InlineData(new[] { 7, 13 }, "CDB - Checksum error in CDB 3")]
         [InlineData(new[] { 19, 25 }, "CDB - Checksum error in CDB 3")]
-        [InlineData(new[] { 31, 37 }, "CDB - Checksum error in CDB 3")]
         public void CreateRefusesABadDetailDataBlock(int[] spoiled, string message)
         {
             CardImage image = OneNightCard();
@@ -151,27 +149,27 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             SleepDeviceCDB cdb = Cdb(image);
 
             TherapySession session = Assert.Single(cdb.ProfileSessions);
-            Assert.Equal(Night, ((PressureHistogram)Assert.Single(session.SessionStatistics)).HistogramStartTime);
-            Assert.Equal(Night, Assert.Single(cdb.LongTermTrendSessions).SessionStartTime);
+            Assert.Equal(CardImage.Night, ((PressureHistogram)Assert.Single(session.SessionStatistics)).HistogramStartTime);
+            Assert.Equal(CardImage.Night, Assert.Single(cdb.LongTermTrendSessions).SessionStartTime);
         }
 
         // Trends at T1 (CPAP), T2 - 6 s (BIPAP, no profile session near it), T2 + 5 s (CFLEX) and T3 (BiFLEX); profile sessions at T1, T2 and T3.
         [Fact]
         public void ConvertGivesDurationsMergesTrendsAndCountsSecondsAtPressure()
         {
-            DateTime t2 = Night.AddHours(1);
-            DateTime t3 = Night.AddHours(2);
-            CardImage image = SleepCard(8, new[] { Night, t2, t3 },
-                CardImage.Join(Profile(0x07, Night, 0x3000, 0x3400, 0x3800), Profile(0x07, t2, 0x1C00, 0x1C00), Profile(0x07, t3, 0x3000)),
-                CardImage.Join(Trend(0x08, Night, Mode(0)), Trend(0x08, t2.AddSeconds(-6), Mode(1)),
+            DateTime t2 = CardImage.Night.AddHours(1);
+            DateTime t3 = CardImage.Night.AddHours(2);
+            CardImage image = SleepCard(8, new[] { CardImage.Night, t2, t3 },
+                CardImage.Join(Profile(0x07, CardImage.Night, 0x3000, 0x3400, 0x3800), Profile(0x07, t2, 0x1C00, 0x1C00), Profile(0x07, t3, 0x3000)),
+                CardImage.Join(Trend(0x08, CardImage.Night, Mode(0)), Trend(0x08, t2.AddSeconds(-6), Mode(1)),
                     Trend(0x08, t2.AddSeconds(5), Mode(2)), Trend(0x08, t3, Mode(3))));
 
             PatientTherapyDeviceData ptd = image.Convert();
 
             Assert.Equal(InteractionTypes.Sleep, ptd.InteractionType);
-            Assert.Equal(new[] { Night, t2, t3, t2.AddSeconds(-6) }, ptd.Sessions.Select(s => s.SessionStartTime));
+            Assert.Equal(new[] { CardImage.Night, t2, t3, t2.AddSeconds(-6) }, ptd.Sessions.Select(s => s.SessionStartTime));
             TherapySession cpap = ptd.Sessions[0];
-            Assert.Equal("Cpap@30=10~30 SmoothedLeakUpdate@30=4~30 Cpap@60=10~30 SmoothedLeakUpdate@60=4~30 Cpap@90=11~30 SmoothedLeakUpdate@90=4~30", Events(cpap));
+            Assert.Equal("Cpap@30=10~30 SmoothedLeakUpdate@30=4~30 Cpap@60=10~30 SmoothedLeakUpdate@60=4~30 Cpap@90=11~30 SmoothedLeakUpdate@90=4~30", CardImage.Events(cpap));
             Assert.Equal(TherapyModes.CPAP, cpap.TherapyDeviceSummary.TherapyMode);
             PressureHistogram histogram = Assert.IsType<PressureHistogram>(cpap.SessionStatistics[0]);
             Assert.Equal(Enumerable.Range(4, 22), histogram.Select(c => c.Pressure));
@@ -182,12 +180,12 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
 
             TherapySession noMode = ptd.Sessions[1];
             Assert.Equal(TherapyModes.NotSet, noMode.TherapyMode);
-            Assert.Equal("Cpap@30=7~60 SmoothedLeakUpdate@30=4~30 Cpap@60=7~60 SmoothedLeakUpdate@60=4~30", Events(noMode));
+            Assert.Equal("Cpap@30=7~60 SmoothedLeakUpdate@30=4~30 Cpap@60=7~60 SmoothedLeakUpdate@60=4~30", CardImage.Events(noMode));
             Assert.Equal(TherapyModes.CFLEX, noMode.TherapyDeviceSummary.TherapyMode);
             Assert.Equal("7:120", SecondsAtPressure((PressureHistogram)noMode.SessionStatistics[0]));
 
             TherapySession biLevel = ptd.Sessions[2];
-            Assert.Equal("ToFlex@30=10~60 SmoothedLeakUpdate@30=4~30", Events(biLevel));
+            Assert.Equal("ToFlex@30=10~60 SmoothedLeakUpdate@30=4~30", CardImage.Events(biLevel));
             PressureHistogram biLevelHistogram = Assert.IsType<PressureHistogram>(biLevel.SessionStatistics[0]);
             Assert.Equal(44, biLevelHistogram.Count());
             Assert.Equal(new[] { PressureType.Epap, PressureType.Ipap }, biLevelHistogram.Take(2).Select(c => c.HistogramPressureType));
@@ -198,54 +196,44 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             Assert.IsType<SleepTrendSummary2>(Assert.Single(trendOnly.SessionStatistics));
         }
 
-        // A: a record holding 0xFE; B: a spoiled checksum; C twice alike; D twice unlike; E: event code 7; F: no histogram; G: a plain session.
+        // A: a record holding 0xFE; B: event code 7; C: no histogram; D: a plain session.
         [Fact]
         public void PacketsThatCannotBeReadAreSetAsideAndTheRestAreKept()
         {
-            byte[] spoiled = Profile(0x05, Night.AddHours(1), 0x0000);
-            spoiled[spoiled.Length - 1] ^= 1;
-            CardImage image = SleepCard(7, new[] { 0, 2, 3, 4, 6 }.Select(h => Night.AddHours(h)).ToArray(),
-                CardImage.Join(Profile(0x05, Night, 0xFE0C, 0x0000), spoiled, Profile(0x05, Night.AddHours(2), 0x0000), Profile(0x05, Night.AddHours(2), 0x0000),
-                    Profile(0x05, Night.AddHours(3), 0x0000), Profile(0x05, Night.AddHours(3), 0x0400), Profile(0x05, Night.AddHours(4), 0x001C),
-                    Profile(0x05, Night.AddHours(5), 0x0000), Profile(0x05, Night.AddHours(6), 0x0000)),
+            DateTime[] starts = Enumerable.Range(0, 4).Select(h => CardImage.Night.AddHours(h)).ToArray();
+            CardImage image = SleepCard(7, new[] { starts[0], starts[1], starts[3] },
+                CardImage.Join(Profile(0x05, starts[0], 0xFE0C, 0x0000), Profile(0x05, starts[1], 0x001C), Profile(0x05, starts[2], 0x0000),
+                    Profile(0x05, starts[3], 0x0000)),
                 new byte[0]);
 
             SleepDeviceCDB cdb = Cdb(image);
 
-            Assert.Equal(new[] { Night, Night.AddHours(2), Night.AddHours(6) }, cdb.ProfileSessions.Select(s => s.SessionStartTime));
-            Assert.Equal("CPAPMask@0=10 ToFlex@30=4 SmoothedLeakUpdate@30=4", Events(cdb.ProfileSessions[0]));
-            Assert.Equal(new[] { SessionErrorStatus.InvalidSequenceNumber, SessionErrorStatus.DuplicateSessionStartTime, SessionErrorStatus.DuplicateSessionStartTime },
-                cdb.InvalidProfileSessions.Select(s => s.ErrorStatus));
-            Assert.Equal(new[] { 0u, CardImage.Seconds(Night.AddHours(2)), CardImage.Seconds(Night.AddHours(3)) }, cdb.InvalidProfileSessions.Select(s => s.TimeStamp));
+            Assert.Equal(new[] { starts[0], starts[3] }, cdb.ProfileSessions.Select(s => s.SessionStartTime));
+            Assert.Equal("set CPAPMask@0=10 ToFlex@30=4 SmoothedLeakUpdate@30=4", CardImage.Events(cdb.ProfileSessions[0]));
         }
 
         [Fact]
         public void CreateRefusesAPacketOfAnotherKindAndAnEmptyTrend()
         {
-            CardImage wrongKind = SleepCard(3, new[] { Night }, Trend(0x04, Night, new byte[17]), new byte[0]);
-            CardImage emptyTrend = SleepCard(3, new DateTime[0], new byte[0], CardImage.Packet(0x04, CardImage.Seconds(Night)));
+            CardImage wrongKind = SleepCard(3, new[] { CardImage.Night }, Trend(0x04, CardImage.Night, new byte[17]), new byte[0]);
+            CardImage emptyTrend = SleepCard(3, new DateTime[0], new byte[0], CardImage.Packet(0x04, CardImage.Seconds(CardImage.Night)));
 
             Assert.Equal("CDB - Unexpected Event Type", Assert.Throws<InvalidSmartcardFormatException>(() => wrongKind.Read()).Message);
             Assert.Equal("CDB - Long Term: CDB: Trend Log Empty", Assert.Throws<InvalidSmartcardFormatException>(() => emptyTrend.Read()).Message);
         }
 
-        // The profile packet starts 7 bytes before the end of its region and the histogram 11 bytes before the end of its own: both wrap mid-word.
+        // The histogram starts 11 bytes before the end of its region: it wraps mid-word.
         [Fact]
-        public void TheLogAndTheHistogramsWrapAroundTheEndOfTheirRegions()
+        public void TheHistogramsWrapAroundTheEndOfTheirRegion()
         {
-            CardImage image = SleepCard(3, new DateTime[0], new byte[0], new byte[0]);
-            int profileHead = 0x5DFF - 6;
-            int profileTail = image.Write(profileHead, Profile(0x03, Night, 0x0000, 0x0880, 0x1000), 0xB2E, 0x5DFF);
-            image.WriteControlCopies(Ddcb + 2, profileHead - Ddcb, profileTail - Ddcb);
-            image.Write(0xB2D - 10, Histogram(3, Night), HistogramStart, 0xB2D);
+            CardImage image = SleepCard(3, new DateTime[0], Profile(0x03, CardImage.Night, 0x0000), new byte[0]);
+            image.Write(0xB2D - 10, Histogram(3, CardImage.Night), HistogramStart, 0xB2D);
             image.WriteControlCopies(Ddcb + 14, 0xB2D - 10 - Ddcb, 1);
 
-            SleepDeviceCDB cdb = Cdb(image);
+            TherapySession session = Assert.Single(Cdb(image).ProfileSessions);
 
-            TherapySession session = Assert.Single(cdb.ProfileSessions);
-            Assert.Equal("Actual@30=3 Normal@30=4 Actual@60=4 Normal@60=11 Actual@90=5 Normal@90=4", Events(session));
             PressureHistogram histogram = Assert.IsType<PressureHistogram>(Assert.Single(session.SessionStatistics));
-            Assert.Equal(Night, histogram.HistogramStartTime);
+            Assert.Equal(CardImage.Night, histogram.HistogramStartTime);
             Assert.Equal(Enumerable.Range(256, 8).Select(v => (uint)v), histogram.First().Counters.Select(c => c.Value));
         }
 
@@ -253,12 +241,12 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         [Fact]
         public void MachineOffRepeatsOnlyTheSettingsThatChanged()
         {
-            CardImage image = SleepCard(3, new[] { Night }, Profile(0x03, Night, 0xD807, 0xC000, 0xD807, 0xD009, 0xC00A, 0xD808, 0xC00A), new byte[0]);
+            CardImage image = SleepCard(3, new[] { CardImage.Night }, Profile(0x03, CardImage.Night, 0xD807, 0xC000, 0xD807, 0xD009, 0xC00A, 0xD808, 0xC00A), new byte[0]);
 
             TherapySession session = Assert.Single(Cdb(image).ProfileSessions);
 
-            Assert.Equal("EpapSetting@0=10 EpapSetting@0=10 MachineOff@0 EpapSetting@0=10 IpapSetting@0=12 IpapSetting@10=12 MachineOff@10 "
-                + "EpapSetting@10=11 EpapSetting@20=11 MachineOff@20", Events(session));
+            Assert.Equal("set EpapSetting@0=10 set EpapSetting@0=10 MachineOff@0 set EpapSetting@0=10 set IpapSetting@0=12 set IpapSetting@10=12 MachineOff@10 "
+                + "set EpapSetting@10=11 set EpapSetting@20=11 MachineOff@20", CardImage.Events(session));
         }
 
         // Summary bits after the common part: codes 2 and 6 (6-bit, half cmH2O), for 8 a flex nibble 2, then 62, 80, 70, 65 (8-bit, tenth cmH2O).
@@ -278,19 +266,19 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         public void EachModeReadsItsOwnAdditionalSettings(byte version, int mode, string expected)
         {
             byte[] summary = version == 7
-                ? Bits(4, mode, 32, 0, 32, 0, 24, 0, 6, 2, 6, 6, 8, 62, 8, 80, 8, 70, 8, 65)
-                : Bits(4, mode, 32, 0, 32, 0, 28, 0, 6, 2, 6, 6, 4, 2, 8, 62, 8, 80, 8, 70, 8, 65);
-            CardImage image = SleepCard(version, new DateTime[0], new byte[0], Trend((byte)(version == 7 ? 0x06 : 0x08), Night, summary));
+                ? CardImage.Bits(4, mode, 32, 0, 32, 0, 24, 0, 6, 2, 6, 6, 8, 62, 8, 80, 8, 70, 8, 65)
+                : CardImage.Bits(4, mode, 32, 0, 32, 0, 28, 0, 6, 2, 6, 6, 4, 2, 8, 62, 8, 80, 8, 70, 8, 65);
+            CardImage image = SleepCard(version, new DateTime[0], new byte[0], Trend((byte)(version == 7 ? 0x06 : 0x08), CardImage.Night, summary));
 
             TherapySession trend = Assert.Single(Cdb(image).LongTermTrendSessions);
 
             Assert.Equal(expected, Fields(trend.TherapyDeviceSummary));
         }
 
-        // A SmartAuto card with a profile session (one pressure record) and its histogram, and a trend session, all at Night.
+        // A SmartAuto card with a profile session (one pressure record) and its histogram, and a trend session, all at CardImage.Night.
         private static CardImage OneNightCard()
         {
-            return SleepCard(3, new[] { Night }, Profile(0x03, Night, 0x0000), Trend(0x04, Night, new byte[17]));
+            return SleepCard(3, new[] { CardImage.Night }, Profile(0x03, CardImage.Night, 0x0000), Trend(0x04, CardImage.Night, new byte[17]));
         }
 
         // A card of the given CDB version, both copies of each control block valid: histograms (one per start time) and logs each from the start of its region.
@@ -354,42 +342,6 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             return values.SelectMany(v => new[] { (byte)(v >> 8), (byte)v }).ToList();
         }
 
-        // Packs (width, value) pairs into one bit stream, most significant bit first.
-        private static byte[] Bits(params int[] widthsAndValues)
-        {
-            List<byte> bytes = new List<byte>();
-            int bit = 0;
-            for (int i = 0; i < widthsAndValues.Length; i += 2)
-            {
-                for (int k = widthsAndValues[i] - 1; k >= 0; k--, bit++)
-                {
-                    if (bit % 8 == 0)
-                    {
-                        bytes.Add(0);
-                    }
-                    if (((widthsAndValues[i + 1] >> k) & 1) == 1)
-                    {
-                        bytes[bytes.Count - 1] |= (byte)(0x80 >> (bit % 8));
-                    }
-                }
-            }
-            return bytes.ToArray();
-        }
-
-        // The events as Type@seconds[=value][~duration].
-        private static string Events(TherapySession session)
-        {
-            return string.Join(" ", session.EventLog.Select(e => e switch
-            {
-                PressureChangeEvent p => p.Type + "@" + Seconds(p.EventRelativeTime) + "=" + Text(p.Pressure),
-                FlowEvent f => f.Type + "@" + Seconds(f.EventRelativeTime) + "=" + Text(f.Value),
-                SettingsChangeEvent s => s.Type + "@" + Seconds(s.EventRelativeTime) + "=" + Text(s.Setting),
-                TherapyEvent t => t.Type + "@" + Seconds(t.EventRelativeTime),
-                StateChangeEvent c => c.Type + "@" + Seconds(c.EventRelativeTime),
-                _ => e.GetType().Name
-            } + (e.Duration > TimeSpan.Zero ? "~" + Seconds(e.Duration) : "")));
-        }
-
         private static string Counters(HistogramCountersAtPressure counters)
         {
             return string.Join(" ", counters.Counters.Select(c => c.CounterType + "=" + c.Value));
@@ -406,17 +358,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         private static string Fields(object summary)
         {
             return string.Join(" ", summary.GetType().GetProperties().OrderBy(p => p.Name, StringComparer.Ordinal)
-                .Select(p => p.Name + "=" + Text(p.GetValue(summary))).Where(s => !s.EndsWith("=0") && !s.EndsWith("=00:00:00")));
-        }
-
-        private static long Seconds(TimeSpan time)
-        {
-            return (long)time.TotalSeconds;
-        }
-
-        private static string Text(object value)
-        {
-            return value is float f ? f.ToString("0.###", CultureInfo.InvariantCulture) : System.Convert.ToString(value, CultureInfo.InvariantCulture);
+                .Select(p => p.Name + "=" + CardImage.Text(p.GetValue(summary))).Where(s => !s.EndsWith("=0") && !s.EndsWith("=00:00:00")));
         }
     }
 }

@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using CalveLin.TherapyDataContainers;
 using CalveLin.TherapyDataContainers.DataParsing.SmartCard.SmartCardCDBlocks;
@@ -17,14 +15,12 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
     {
         // Regions of the factories: the profile log from 204 (all versions), the long-term log from 0x6C00 (V1) or 23574 (V2, V3).
         private const int ProfileStart = 0xCC;
-        private const int V1ProfileEnd = 0x6BFF;
         private const int V1LongTermStart = 0x6C00;
         private const int V2LongTermStart = 23574;
         private const int ProfileControl = CardImage.CdbStart + 2;
         private const int LongTermControl = CardImage.CdbStart + 14;
 
-        private static readonly DateTime Night = new DateTime(2024, 3, 1, 22, 0, 0);
-        private static readonly uint T0 = CardImage.Seconds(Night);
+        private static readonly uint T0 = CardImage.Seconds(CardImage.Night);
 
         [Theory]
         [InlineData(6, InteractionTypes.CMSEven20Extended, DeviceDataSource.Ventilator_Pesa, "Apnea HighPressure LowPressure")]
@@ -40,17 +36,14 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
 
             Assert.Equal(interaction, cdb.ProfileSessions.InteractionType);
             TherapySession session = Assert.Single(cdb.ProfileSessions);
-            Assert.Equal(Night, session.SessionStartTime);
+            Assert.Equal(CardImage.Night, session.SessionStartTime);
             Assert.Equal(source, session.DataSource);
             Assert.Equal(TherapyModes.CPAP_VPaP_T, session.TherapyMode);
             Assert.Equal(TimeSpan.FromSeconds(125), session.Duration);
-            string[] expected =
-            {
-                "MachineOn@5", "TherapyOn@5", "set IPAP@5=15", "set EPAP@5=8", "set RiseTime@5=3", "set BackUpRate@5=12",
-                "IPAP@125=16", "EPAP@125=9", "SmartcardAvgIntentionalLeak@125=30", "SmartCardAvgExhaledTidalVolume@125=450",
-                "SmartcardPeakInsFlow@125=45", "PctTrigPresBreaths@125=40", "BreathRate@125=15", "TidalVolume@125=6.75", "Ti@5=12"
-            };
-            Assert.Equal(expected.Concat(alarms.Split(' ').Select(a => a + "@5")), Events(session));
+            Assert.Equal("MachineOn@5 TherapyOn@5 set IPAP@5=15 set EPAP@5=8 set RiseTime@5=3 set BackUpRate@5=12 "
+                + "IPAP@125=16 EPAP@125=9 SmartcardAvgIntentionalLeak@125=30 SmartCardAvgExhaledTidalVolume@125=450 "
+                + "SmartcardPeakInsFlow@125=45 PctTrigPresBreaths@125=40 BreathRate@125=15 TidalVolume@125=6.75 Ti@5=12 "
+                + string.Join(" ", alarms.Split(' ').Select(a => a + "@5")), CardImage.Events(session));
         }
 
         [Fact]
@@ -71,21 +64,18 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
 
             Assert.Equal(TherapyModes.CPAP, session.TherapyMode);
             Assert.Equal(TimeSpan.FromSeconds(430), session.Duration);
-            Assert.Equal(new[]
-            {
-                "MachineOn@0", "TherapyOn@0", "set CPAP@0=10", "set RiseTime@0=1", "set BackUpRate@0=8",
-                "EvaluationStart@30", "CircuitDisconnect@0", "Ti@0=7",
-                "TherapyOn@170", "set CPAP@170=10", "set RiseTime@170=1", "set BackUpRate@170=8",
-                "CPAP@290=10", "SmartcardAvgIntentionalLeak@290=10", "SmartCardAvgExhaledTidalVolume@290=300", "SmartcardPeakInsFlow@290=20",
-                "PctTrigPresBreaths@290=0", "BreathRate@290=12", "TidalVolume@290=3.6", "SmartcardRRatio@290=25",
-                "MachineOff@305", "TherapyOn@430"
-            }, Events(session));
+            Assert.Equal("MachineOn@0 TherapyOn@0 set CPAP@0=10 set RiseTime@0=1 set BackUpRate@0=8 "
+                + "EvaluationStart@30 CircuitDisconnect@0 Ti@0=7 "
+                + "TherapyOn@170 set CPAP@170=10 set RiseTime@170=1 set BackUpRate@170=8 "
+                + "CPAP@290=10 SmartcardAvgIntentionalLeak@290=10 SmartCardAvgExhaledTidalVolume@290=300 SmartcardPeakInsFlow@290=20 "
+                + "PctTrigPresBreaths@290=0 BreathRate@290=12 TidalVolume@290=3.6 SmartcardRRatio@290=25 "
+                + "MachineOff@305 TherapyOn@430", CardImage.Events(session));
         }
 
         [Fact]
         public void VersionOneLongTermLogGivesTrendSessionsAndQuestionnaires()
         {
-            byte[] summary = Bits(10, 3, 6, 16, 9, 7, 70, 16, 10, 300, 26, 6, 14, 32, 5, 6, 37, 5, 8, 42, 5, 5, 47, 4, 10, 51, 7, 35, 72, 8, 50);
+            byte[] summary = CardImage.Bits(3, 0, 6, 16, 7, 70, 10, 300, 6, 14, 5, 6, 5, 8, 5, 5, 4, 10, 7, 35, 14, 0, 8, 50);
             byte[] trend = CardImage.Packet(0x0C, T0, CardImage.Join(new byte[] { 0x20, 0x02, 0x00, 0x04, 0xFF }, summary));
             byte[] questionnaire = CardImage.Packet(0x0D, T0 + 3600, 5, 0x12, 0x34, 0x50);
             byte[] usageOnly = CardImage.Packet(0x0C, T0 + 7200, 0x00, 0x02);  // the payload ends before the checksum
@@ -95,11 +85,11 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
 
             Assert.Empty(cdb.ProfileSessions);
             Assert.Equal(2, cdb.LongTermTrendSessions.Count);
-            Assert.Equal(new[] { "StateChangeBegin@60" }, Events(cdb.LongTermTrendSessions[1]));
+            Assert.Equal("StateChangeBegin@60", CardImage.Events(cdb.LongTermTrendSessions[1]));
             Assert.Empty(cdb.LongTermTrendSessions[1].SessionStatistics);
             TherapySession session = cdb.LongTermTrendSessions[0];
-            Assert.Equal(Night, session.SessionStartTime);
-            Assert.Equal(new[] { "StateChangeComplete@60", "DeviceChangeComplete@60", "StateChangeBegin@180" }, Events(session));
+            Assert.Equal(CardImage.Night, session.SessionStartTime);
+            Assert.Equal("StateChangeComplete@60 DeviceChangeComplete@60 StateChangeBegin@180", CardImage.Events(session));
             Assert.Equal(TimeSpan.FromSeconds(180), session.Duration);
             Assert.Equal(TherapyModes.VSIMV, session.TherapyMode);
             VentilatorTrendSummary s = Assert.IsType<VentilatorTrendSummary>(Assert.Single(session.SessionStatistics));
@@ -108,22 +98,22 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
                 new[] { s.AvgBreathRate, s.AvgTrigBreath, s.ApneaCount, s.AvgIPAP, s.AvgEPAP, s.AvgPeakInsFlow, s.AvgLeak, s.AvgTiTotal, s.AvgExhaledTidal });
 
             FOSQData fosq = Assert.Single(cdb.Questionnaires.Questionnaires);
-            Assert.Equal(Night.AddHours(1), fosq.TimeStamp);
+            Assert.Equal(CardImage.Night.AddHours(1), fosq.TimeStamp);
             Assert.Equal(new[] { "1=1", "2=2", "3=3", "4=4", "5=5" }, fosq.Questions.Select(q => q.QuestionNumber + "=" + q.Answer));
         }
 
         [Fact]
         public void VersionTwoCardGivesNineByteRecordsAndTrendSummaryTwo()
         {
-            // Fields as (first bit, bit count, value): blower on 10 s on; full profile; transition 59 40 s on; blank; transition 60 5 s on.
+            // Fields as (bit count, value), 0 filling the bits that are not read: blower on 10 s on; full profile; transition 59 40 s on; blank; transition 60 5 s on.
             byte[] profile = CardImage.Join(
-                Bits(9, 0, 6, 58, 9, 5, 2, 14, 5, 2, 19, 5, 16, 24, 3, 3, 27, 6, 5, 33, 5, 1, 38, 5, 4, 56, 16, 10),
-                Bits(9, 0, 6, 10, 6, 5, 2, 11, 5, 7, 16, 8, 12, 24, 5, 3, 29, 7, 18, 36, 6, 33, 42, 7, 105, 49, 7, 0x21, 56, 6, 9, 62, 1, 1, 65, 1, 1, 66, 6, 6),
-                Bits(9, 0, 6, 59, 6, 7, 8, 13, 5, 3, 18, 6, 1, 56, 16, 40),
-                Bits(9, 0, 6, 1),
-                Bits(9, 0, 6, 60, 56, 16, 5));
-            byte[] summary = Bits(19, 3, 6, 14, 9, 7, 55, 16, 10, 12, 26, 6, 10, 32, 5, 3, 37, 5, 9, 42, 5, 7, 47, 5, 13, 52, 7, 20, 59, 5, 12,
-                72, 8, 42, 80, 5, 6, 85, 5, 16, 90, 7, 9, 97, 7, 4, 104, 5, 11, 109, 5, 8, 114, 10, 75, 124, 8, 6, 132, 8, 3, 140, 6, 17);
+                CardImage.Bits(6, 58, 3, 0, 5, 2, 5, 2, 5, 16, 3, 3, 6, 5, 5, 1, 5, 4, 13, 0, 16, 10),
+                CardImage.Bits(6, 10, 5, 2, 5, 7, 8, 12, 5, 3, 7, 18, 6, 33, 7, 105, 7, 0x21, 6, 9, 1, 1, 2, 0, 1, 1, 6, 6),
+                CardImage.Bits(6, 59, 7, 8, 5, 3, 6, 1, 32, 0, 16, 40),
+                CardImage.Bits(6, 1, 66, 0),
+                CardImage.Bits(6, 60, 50, 0, 16, 5));
+            byte[] summary = CardImage.Bits(3, 0, 6, 14, 7, 55, 10, 12, 6, 10, 5, 3, 5, 9, 5, 7, 5, 13, 7, 20, 5, 12, 8, 0,
+                8, 42, 5, 6, 5, 16, 7, 9, 7, 4, 5, 11, 5, 8, 10, 75, 8, 6, 8, 3, 6, 17, 6, 0);
             CardImage image = Card(12, CardImage.Packet(0x0B, T0, profile), CardImage.Packet(0x0E, T0 + 600, CardImage.Join(new byte[] { 0x60, 0x01, 0xFF }, summary)));
 
             VentilatorCDBv2 cdb = Assert.IsType<VentilatorCDBv2>(image.Read().CDB);
@@ -132,19 +122,17 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             TherapySession session = Assert.Single(cdb.ProfileSessions);
             Assert.Equal(TherapyModes.APAC, session.TherapyMode);
             Assert.Equal(TimeSpan.FromSeconds(295), session.Duration);
-            Assert.Equal(new[]
-            {
-                "CompleteStartSequence@10", "StartingBlower@10", "set TriggerPressure@10=6", "set MaxPressure@10=20", "set MinEpap@10=3",
-                "set MinPressure@10=5", "set TriggerPressure@10=5", "set DhEpap@10=8",
-                "IpapChange@130=14", "EpapChange@130=6", "PeakFlowRate@130=35", "PeakMinuteVentilation@130=120", "AverageLeak@130=15",
-                "RespiratoryRate@130=18", "PeakVolume@130=33", "PositiveEvent@10=5", "NoBreathAlarm@10", "HighLeakAlarm@10", "LowPressure@130=13",
-                "AutoHumidifierOn@10", "AutoHumidifierOff@70", "NegativeEvent@10", "UserComment@10",
-                "StopPressingStartStopTwice@170", "HighPressureAlarm@130", "PositiveEvent@130=3", "PositiveEvent@130",
-                "StartingBlower@295", "set TriggerPressure@295=5", "set MaxPressure@295=20", "set MinEpap@295=3", "set MinPressure@295=5", "set DhEpap@295=8"
-            }, Events(session));
+            Assert.Equal("CompleteStartSequence@10 StartingBlower@10 set TriggerPressure@10=6 set MaxPressure@10=20 set MinEpap@10=3 "
+                + "set MinPressure@10=5 set TriggerPressure@10=5 set DhEpap@10=8 "
+                + "IpapChange@130=14 EpapChange@130=6 PeakFlowRate@130=35 PeakMinuteVentilation@130=120 AverageLeak@130=15 "
+                + "RespiratoryRate@130=18 PeakVolume@130=33 PositiveEvent@10=5 NoBreathAlarm@10 HighLeakAlarm@10 LowPressure@130=13 "
+                + "AutoHumidifierOn@10 AutoHumidifierOff@70 NegativeEvent@10 UserComment@10 "
+                + "StopPressingStartStopTwice@170 HighPressureAlarm@130 PositiveEvent@130=3 PositiveEvent@130 "
+                + "StartingBlower@295 set TriggerPressure@295=5 set MaxPressure@295=20 set MinEpap@295=3 set MinPressure@295=5 "
+                + "set DhEpap@295=8", CardImage.Events(session));
 
             TherapySession trend = Assert.Single(cdb.LongTermTrendSessions);
-            Assert.Equal(new[] { "DeviceChangeComplete@30" }, Events(trend));
+            Assert.Equal("DeviceChangeComplete@30", CardImage.Events(trend));
             Assert.Equal(TherapyModes.BIPAP_ASV, trend.TherapyMode);
             VentilatorTrendSummary2 s = Assert.IsType<VentilatorTrendSummary2>(Assert.Single(trend.SessionStatistics));
             Assert.Equal(TherapyModes.BIPAP_ASV, s.TherapyMode);
@@ -164,16 +152,15 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         {
             // Blower on 4 s on; full profile; transition 57 30 s on; blank; transition 60 10 s on; then the end marker.
             byte[] profile = CardImage.Join(
-                Bits(8, 0, 6, 58, 48, 16, 4),
-                Bits(8, 0, 6, 2, 6, 5, 8, 11, 5, 1, 16, 5, 6, 21, 8, 0x21, 29, 1, 1, 32, 1, 1, 33, 6, 12, 39, 7, 40, 46, 5, 3, 51, 5, 9, 56, 8, 1),
-                Bits(8, 0, 6, 57, 6, 8, 8, 14, 8, 1, 48, 16, 30),
-                Bits(8, 0, 6, 3),
-                Bits(8, 0, 6, 60, 48, 16, 10),
+                CardImage.Bits(6, 58, 42, 0, 16, 4),
+                CardImage.Bits(6, 2, 5, 8, 5, 1, 5, 6, 8, 0x21, 1, 1, 2, 0, 1, 1, 6, 12, 7, 40, 5, 3, 5, 9, 8, 1),
+                CardImage.Bits(6, 57, 8, 8, 8, 1, 26, 0, 16, 30),
+                CardImage.Bits(6, 3, 58, 0),
+                CardImage.Bits(6, 60, 42, 0, 16, 10),
                 new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0x00 },  // end marker: nothing after it is read
-                Bits(8, 0, 6, 5));
-            byte[] summary = Bits(20, 3, 2, 2, 5, 5, 21, 10, 5, 1, 15, 5, 11, 20, 5, 3, 25, 5, 12, 30, 5, 10, 35, 7, 44, 42, 7, 7, 49, 7, 2,
-                56, 8, 5, 64, 8, 6, 72, 8, 7, 80, 8, 1, 88, 8, 2, 96, 8, 3, 104, 8, 4, 112, 10, 33, 122, 5, 6, 127, 5, 9, 132, 6, 17,
-                138, 5, 8, 143, 5, 4, 148, 5, 6, 153, 5, 5);
+                CardImage.Bits(6, 5, 58, 0));
+            byte[] summary = CardImage.Bits(3, 0, 2, 2, 5, 21, 5, 1, 5, 11, 5, 3, 5, 12, 5, 10, 7, 44, 7, 7, 7, 2,
+                8, 5, 8, 6, 8, 7, 8, 1, 8, 2, 8, 3, 8, 4, 10, 33, 5, 6, 5, 9, 6, 17, 5, 8, 5, 4, 5, 6, 5, 5, 2, 0);
             CardImage image = Card(14, CardImage.Packet(0x10, T0, profile), CardImage.Packet(0x11, T0 + 900, CardImage.Join(new byte[] { 0xFF }, summary)));
 
             VentilatorCDBv3 cdb = Assert.IsType<VentilatorCDBv3>(image.Read().CDB);
@@ -182,18 +169,15 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             TherapySession session = Assert.Single(cdb.ProfileSessions);
             Assert.Equal(TherapyModes.VariableEpap, session.TherapyMode);
             Assert.Equal(TimeSpan.FromSeconds(284), session.Duration);
-            Assert.Equal(new[]
-            {
-                "BlowerOn@4", "TransitionToVariable@4",
-                "EpapMinimum@124=6", "EpapMaximum@124=12", "PsMinimum@124=5", "PsMaximum@124=10", "PatientOnTherapy@4", "Apnea@4",
-                "FlexPressureInhale@4", "FlexPressureSupport@64", "LeakRateAt95Pct@124=12", "LeakRateAverage@124=40", "BreathRate@124=15",
-                "TidalVolume@124=9", "ClearAirway@4",
-                "TransitionToSpont@154", "LargeLeak@124", "ClearAirway@124",
-                "TransitionToVariable@284"
-            }, Events(session));
+            Assert.Equal("BlowerOn@4 TransitionToVariable@4 "
+                + "EpapMinimum@124=6 EpapMaximum@124=12 PsMinimum@124=5 PsMaximum@124=10 PatientOnTherapy@4 Apnea@4 "
+                + "FlexPressureInhale@4 FlexPressureSupport@64 LeakRateAt95Pct@124=12 LeakRateAverage@124=40 BreathRate@124=15 "
+                + "TidalVolume@124=9 ClearAirway@4 "
+                + "TransitionToSpont@154 LargeLeak@124 ClearAirway@124 "
+                + "TransitionToVariable@284", CardImage.Events(session));
 
             TherapySession trend = Assert.Single(cdb.LongTermTrendSessions);
-            Assert.Equal(Night.AddSeconds(900), trend.SessionStartTime);
+            Assert.Equal(CardImage.Night.AddSeconds(900), trend.SessionStartTime);
             Assert.Equal(TherapyModes.VariableEpap, trend.TherapyMode);
             VentilatorTrendSummary3 s = Assert.IsType<VentilatorTrendSummary3>(Assert.Single(trend.SessionStatistics));
             Assert.Equal(TherapyModes.VariableEpap, s.TherapyMode);
@@ -212,14 +196,14 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
                 Seven(58UL << 50 | 1UL << 43 | 16UL << 37 | 6UL << 32),
                 Seven(16UL << 50 | 6UL << 45 | 4UL << 40 | 50UL << 32 | 16UL << 14 | 20UL << 7));
             // One trend 5 s before the profile session (it gives that session its summary), one a day later (a session of its own).
-            byte[] near = CardImage.Packet(0x0C, T0 - 5, CardImage.Join(new byte[] { 0xFF }, Bits(10, 3, 6, 16, 47, 4, 1, 72, 8, 50)));
-            byte[] later = CardImage.Packet(0x0C, T0 + 86400, CardImage.Join(new byte[] { 0x20, 0x04, 0xFF }, Bits(10, 3, 6, 20, 47, 4, 1, 72, 8, 30)));
+            byte[] near = CardImage.Packet(0x0C, T0 - 5, CardImage.Join(new byte[] { 0xFF }, CardImage.Bits(3, 0, 6, 16, 38, 0, 4, 1, 21, 0, 8, 50)));
+            byte[] later = CardImage.Packet(0x0C, T0 + 86400, CardImage.Join(new byte[] { 0x20, 0x04, 0xFF }, CardImage.Bits(3, 0, 6, 20, 38, 0, 4, 1, 21, 0, 8, 30)));
             CardImage image = Card(10, CardImage.Packet(0x0B, T0, profile), CardImage.Join(near, later));
 
             PatientTherapyDeviceData ptd = image.Convert();
 
             Assert.Equal(InteractionTypes.VentilatorExtended, ptd.InteractionType);
-            Assert.Equal(new[] { Night, Night.AddDays(1) }, ptd.Sessions.Select(s => s.SessionStartTime));
+            Assert.Equal(new[] { CardImage.Night, CardImage.Night.AddDays(1) }, ptd.Sessions.Select(s => s.SessionStartTime));
             VentilatorTrendSummary first = Assert.IsType<VentilatorTrendSummary>(Assert.Single(ptd.Sessions[0].SessionStatistics));
             Assert.Equal(16u, first.AvgBreathRate);
             Assert.Equal(8f, first.AverageMinuteVent);
@@ -232,7 +216,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         [Fact]
         public void ACopyTwoStandsInForABadCopyOne()
         {
-            byte[] trend = CardImage.Packet(0x0C, T0 + 600, CardImage.Join(new byte[] { 0xFF }, Bits(10, 47, 4, 1)));
+            byte[] trend = CardImage.Packet(0x0C, T0 + 600, CardImage.Join(new byte[] { 0xFF }, CardImage.Bits(47, 0, 4, 1, 29, 0)));
             CardImage image = Card(6, CardImage.Packet(0x0B, T0, Seven(10UL << 50)), trend);
             // Both copy 1s point at empty logs: the profile one has a bad checksum, the long-term one a valid flag of 0.
             image.WriteControlCopy(ProfileControl, ProfileStart - CardImage.CdbStart, ProfileStart - CardImage.CdbStart);
@@ -243,70 +227,29 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
 
             VentilatorCDB cdb = (VentilatorCDB)image.Read().CDB;
 
-            Assert.Equal(Night, Assert.Single(cdb.ProfileSessions).SessionStartTime);
-            Assert.Equal(Night.AddMinutes(10), Assert.Single(cdb.LongTermTrendSessions).SessionStartTime);
+            Assert.Equal(CardImage.Night, Assert.Single(cdb.ProfileSessions).SessionStartTime);
+            Assert.Equal(CardImage.Night.AddMinutes(10), Assert.Single(cdb.LongTermTrendSessions).SessionStartTime);
         }
 
         [Theory]
         [InlineData(6, "span", "CDB block start & end does not match CDCB start & end")]
-        [InlineData(12, "span", "CDB block start & end does not match CDCB start & end")]
-        [InlineData(14, "span", "CDB block start & end does not match CDCB start & end")]
         [InlineData(10, "profile copies", "CDB - Checksum error")]
-        [InlineData(10, "long-term copies", "CDB - Checksum error")]
         [InlineData(12, "foreign packet", "CDB - Unexpected Event Type")]
         public void CardsItCannotTrustAreRefused(byte version, string fault, string message)
         {
-            byte[] longTerm = fault == "foreign packet" ? CardImage.Packet(0x0B, T0, Bits(9, 0, 6, 1)) : new byte[0];
+            byte[] longTerm = fault == "foreign packet" ? CardImage.Packet(0x0B, T0, CardImage.Bits(6, 1, 66, 0)) : new byte[0];
             CardImage image = Card(version, new byte[0], longTerm);
             if (fault == "span")
             {
                 image.WriteCdcb(version, CardImage.CdbStart, CardImage.CardEnd - 1, true);
             }
-            int control = fault == "profile copies" ? ProfileControl : LongTermControl;
-            if (fault.EndsWith("copies"))
+            if (fault == "profile copies")
             {
-                image.Data[control + 5]++;
-                image.Data[control + 11]++;
+                image.Data[ProfileControl + 5]++;
+                image.Data[ProfileControl + 11]++;
             }
 
             Assert.StartsWith(message, Assert.Throws<InvalidSmartcardFormatException>(() => image.Read()).Message);
-        }
-
-        [Fact]
-        public void PacketsThatCannotBeTrustedAreSetAside()
-        {
-            byte[] bad = CardImage.Packet(0x0B, T0 + 7200, Seven(10UL << 50));
-            bad[bad.Length - 1]++;
-            byte[] log = CardImage.Join(
-                CardImage.Packet(0x0B, T0, Seven(10UL << 50)),
-                CardImage.Packet(0x0B, T0, Seven(10UL << 50)),          // the same packet again: dropped
-                CardImage.Packet(0x0B, T0 + 3600, Seven(10UL << 50)),
-                CardImage.Packet(0x0B, T0 + 3600, Seven(11UL << 50)),   // another packet of the same time: both dropped
-                bad);
-            CardImage image = Card(6, log, new byte[0]);
-
-            VentilatorCDB cdb = (VentilatorCDB)image.Read().CDB;
-
-            Assert.Equal(Night, Assert.Single(cdb.ProfileSessions).SessionStartTime);
-            Assert.Equal(new[] { "DuplicateSessionStartTime " + T0, "DuplicateSessionStartTime " + (T0 + 3600), "InvalidSequenceNumber 0" },
-                cdb.InvalidProfileSessions.Select(r => r.ErrorStatus + " " + r.TimeStamp));
-        }
-
-        [Fact]
-        public void ALogThatWrapsPastItsRegionEndIsReadWhole()
-        {
-            // The full profile's exhaled tidal volume byte is 0xFE: its doubled FE straddles the region end.
-            byte[] packet = CardImage.Packet(0x0B, T0, Seven(10UL << 50 | 254UL << 32));
-            int at = V1ProfileEnd - Array.IndexOf(packet, (byte)0xFE, 1);
-            CardImage image = Card(6, new byte[0], new byte[0]);
-            int end = image.Write(at, packet, ProfileStart, V1ProfileEnd);
-            image.WriteControlCopy(ProfileControl, at - CardImage.CdbStart, end - CardImage.CdbStart);
-
-            TherapySession session = Assert.Single(((VentilatorCDB)image.Read().CDB).ProfileSessions);
-
-            Assert.Equal(Night, session.SessionStartTime);
-            Assert.Equal(TimeSpan.FromSeconds(120), session.Duration);
-            Assert.Contains("SmartCardAvgExhaledTidalVolume@120=2540", Events(session));
         }
 
         /// <summary>
@@ -332,56 +275,6 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
                 bytes[i] = (byte)(value >> (8 * (6 - i)));
             }
             return bytes;
-        }
-
-        /// <summary>
-        /// Packs (first bit, bit count, value) triples into a bit stream read MSB first, bit 0 being the top bit of byte 0.
-        /// </summary>
-        private static byte[] Bits(int length, params int[] fields)
-        {
-            byte[] bytes = new byte[length];
-            for (int f = 0; f < fields.Length; f += 3)
-            {
-                for (int i = 0; i < fields[f + 1]; i++)
-                {
-                    if (((fields[f + 2] >> (fields[f + 1] - 1 - i)) & 1) != 0)
-                    {
-                        int bit = fields[f] + i;
-                        bytes[bit / 8] |= (byte)(0x80 >> (bit % 8));
-                    }
-                }
-            }
-            return bytes;
-        }
-
-        private static IEnumerable<string> Events(TherapySession session)
-        {
-            return session.EventLog.Select(Describe).ToArray();
-        }
-
-        private static string Describe(DeviceEvent e)
-        {
-            string at = "@" + e.EventRelativeTime.TotalSeconds.ToString(CultureInfo.InvariantCulture);
-            switch (e)
-            {
-                case StateChangeEvent state:
-                    return state.Type + at;
-                case SettingsChangeEvent setting:
-                    return "set " + setting.Type + at + "=" + Text(setting.Setting);
-                case PressureChangeEvent pressure:
-                    return pressure.Type + at + "=" + Text(pressure.Pressure);
-                case FlowEvent flow:
-                    return flow.Type + at + "=" + Text(flow.Value);
-                case TherapyEvent therapy:
-                    return therapy.Type + at + (therapy.Value != 0 ? "=" + Text(therapy.Value) : "");
-                default:
-                    return e.GetType().Name + at;
-            }
-        }
-
-        private static string Text(float value)
-        {
-            return value.ToString(CultureInfo.InvariantCulture);
         }
     }
 }

@@ -6,13 +6,22 @@ namespace CalveLin.TherapyDataContainers.PTD.Statistics.Histogram
     public enum HistogramCounterTypes
     {
         AvgLeak,
+
         SnoreIndex,
+
         FlowLimIndex,
+
         LargeLeak,
+
         ApneaIndex,
+
+        /// <summary>Unobstructed airway index.</summary>
         UA_Index,
+
         RERA_Index,
+
         CheyneStokesIndex,
+
         SecondsAtPressure
     }
 }

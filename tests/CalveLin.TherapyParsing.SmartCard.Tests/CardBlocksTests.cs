@@ -113,9 +113,9 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
         [InlineData(13, "MaxIPAP=8 MaxEPAP=26 EPRType=0 IEFlowLimit=150 EIApnTrigCrit=0 EIApnDetSens=20 MaxEIPresSupport=25")]
         [InlineData(14, "MinIPAP=8 MinEPAP=26 EPRType=0 IEFlowLimit=150 EIApnTrigCrit=0 EIApnDetSens=20 MaxEIPresSupport=25 MinEIPresSupport=15")]
         [InlineData(15, "MaxIPAP2=8 MaxEPAP2=26 MaxPS=15 EPRType=0 IEFlowLimit=20 EIApnTrigCrit=25 EIApnDetSens=15 MaxEIPresSupport=3")]
-        [InlineData(18, "MaxEPAP2=8 MinIPAP2=26 MaxEPAP=15 MinPS=20 EPRLevel=25 EPRType=15 IPRLevel=3 RampEnabled=2")]
-        [InlineData(20, "MaxEPAP2=8 MinIPAP2=26 MaxEPAP=15 MinPS=20 IPAPHighLimit=25 MaxInspTime=1.5 EPRLevel=3 EPRType=2 IPRLevel=1 RampEnabled=4")]
-        [InlineData(22, "MaxEPAP2=8 MinIPAP2=26 MaxEPAP=15 SmartStartLevel=0 IPAPHighLimit=20 MaxInspTime=2.5 EPRLevel=15 EPRType=3 RampEnabled=2")]
+        [InlineData(18, "MaxEPAP2=8 MinIPAP2=26 MaxPS=15 MinPS=20 EPRLevel=25 EPRType=15 IPRLevel=3 RampEnabled=2")]
+        [InlineData(20, "MaxEPAP2=8 MinIPAP2=26 MaxPS=15 MinPS=20 IPAPHighLimit=25 MaxInspTime=1.5 EPRLevel=3 EPRType=2 IPRLevel=1 RampEnabled=4")]
+        [InlineData(22, "MaxEPAP2=8 MinIPAP2=26 MaxPS=15 SmartStartLevel=0 IPAPHighLimit=20 MaxInspTime=2.5 EPRLevel=15 EPRType=3 RampEnabled=2")]
         [InlineData(23, "MinEPAP=8 MaxIPAP2=26 FixedBackupRR=15 FixedBackupInspTime=2 MaxPS=641.5 SmartStartLevel=3 IPAPHighLimit=2 MaxInspTime=0.1 EPRLevel=4 EPRType=5 EIApnTrigCrit=6")]
         [InlineData(5, "")]
         public void EachPrescriptionTypeGivesItsScaledSettings(byte type, string expected)
@@ -139,15 +139,18 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             Assert.Empty(ptd.Sessions);
         }
 
-        [Fact]
-        public void ConvertRefusesAnEmptyCard()
+        // An Error CDB version gives a card without a CDB.
+        [Theory]
+        [InlineData(CardDataBlockVersion.Empty, "Cannot convert empty SmartCard to Patient Therapy Data.")]
+        [InlineData(CardDataBlockVersion.Error, "Cannot convert SmartCard to Patient Therapy Data.  Unsupported type encountered.")]
+        public void ConvertRefusesAnEmptyOrUnreadCard(uint version, string message)
         {
-            CardImage image = new CardImage((byte)CardDataBlockVersion.Empty, 0, 0);
+            CardImage image = new CardImage((byte)version, 0, 0);
             SmartCardTypeZero card = image.Read();
-            Assert.Equal(CardDataBlockVersion.Empty, card.CDB.Version);
+            Assert.Equal(version == CardDataBlockVersion.Empty ? version : (uint?)null, card.CDB?.Version);
 
             TherapyDeviceDataException e = Assert.Throws<TherapyDeviceDataException>(() => new SmartCardFactory().Convert(new PatientTherapyDeviceData(), card));
-            Assert.Equal("Cannot convert empty SmartCard to Patient Therapy Data.", e.Message);
+            Assert.Equal(message, e.Message);
         }
     }
 }

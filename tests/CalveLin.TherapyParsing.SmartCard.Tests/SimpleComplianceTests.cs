@@ -27,21 +27,24 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             byte[] smartAuto = { 0x02, 0x02, 40, 150, 0x07, 85, 10, 0x05, 45, 5, 0x06, 140, 5, 0x7F, 0x81, 0x00, 0x3C };
             byte[] microCFlex = { 0x09, 0x09, 105, 2, 3, 0x0C, 3, 15, 0x0D, 4, 5, 0x01, 110, 10, 0x7F, 0x01, 0x00, 0x5A };
             byte[] splitNight = { 0x04, 0x01, 0x7F, 0x01, 0x00, 0x10 };
+            byte[] microBiFlex = { 0x0B, 0x01, 150, 80, 0x0C, 2, 5, 0x7F, 0x01, 0x00, 0x1E };
 
-            SimpleComplianceEventCDB cdb = ReadLog(1, Session(0, Cpap), Session(1, biLevel), Session(2, smartAuto), Session(3, microCFlex), Session(4, splitNight));
+            SimpleComplianceEventCDB cdb = ReadLog(1, Session(0, Cpap), Session(1, biLevel), Session(2, smartAuto), Session(3, microCFlex), Session(4, splitNight), Session(5, microBiFlex));
 
-            Assert.Equal(4, cdb.Sessions.Count);
+            Assert.Equal(5, cdb.Sessions.Count);
             AssertSession(cdb.Sessions[0], 0, TherapyModes.CPAP, SessionStartConditions.AutoOn, SessionStopConditions.AutoOff, 300,
                 "set CP@0=10 PrescribedCPAP@0=10 DeviceOn@0 SessionStart@0 SessionRampStart@300 PrescribedCPAP@2100=12 SessionRampEnd@2700");
             AssertSession(cdb.Sessions[1], 1, TherapyModes.BiLevel, SessionStartConditions.ManualButtonPress, SessionStopConditions.SerialCommand, 280,
                 "set IPAP@0=15 PrescribedIPAP@0=15 set EPAP@0=8 PrescribedEPAP@0=8 DeviceOn@0 SessionStart@0 "
                 + "PrescribedIPAP@1200=16 PrescribedEPAP@1200=9 SessionRampStart@16560");
             AssertSession(cdb.Sessions[2], 2, TherapyModes.AutoCPAP, SessionStartConditions.SerialCommand, SessionStopConditions.TherapyStopped, 60,
-                "set AutoCPAPMin@0=40 set AutoCPAPMax@0=150 PrescribedCPAP@0=40 DeviceOn@0 SessionStart@0 "
-                + "PrescribedCPAP@600=8.5 set AutoCPAPMin@900=45 set AutoCPAPMax@1200=140");
+                "set AutoCPAPMin@0=4 set AutoCPAPMax@0=15 PrescribedCPAP@0=4 DeviceOn@0 SessionStart@0 "
+                + "PrescribedCPAP@600=8.5 set AutoCPAPMin@900=4.5 set AutoCPAPMax@1200=14");
             AssertSession(cdb.Sessions[3], 3, TherapyModes.CPAPCFLEX, SessionStartConditions.TherapyRestored, SessionStopConditions.ManualButtonPress, 90,
                 "set CP@0=10.5 PrescribedCPAP@0=10.5 set FlexComfort@0=2 set Humidity@0=3 DeviceOn@0 SessionStart@0 "
                 + "set FlexComfort@900=3 set Humidity@1200=4 PrescribedCPAP@1800=11");
+            AssertSession(cdb.Sessions[4], 5, TherapyModes.BiFlex, SessionStartConditions.ManualButtonPress, SessionStopConditions.ManualButtonPress, 30,
+                "set IPAP@0=15 PrescribedIPAP@0=15 set EPAP@0=8 PrescribedEPAP@0=8 DeviceOn@0 SessionStart@0 set FlexComfort@300=2");
         }
 
         [Theory]

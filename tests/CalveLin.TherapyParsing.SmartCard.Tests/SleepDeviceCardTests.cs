@@ -99,7 +99,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             else
             {
                 TherapySession second = cdb.ProfileSessions[1];
-                Assert.Equal("set MinTherapyPressure@0=6 ToFlex@30=4 SmoothedLeakUpdate@30=4", CardImage.Events(second));
+                Assert.Equal("set MinTherapyPressure@0=7 ToFlex@30=4 SmoothedLeakUpdate@30=4", CardImage.Events(second));
                 Assert.Equal(TherapyModes.AutoCPAP, second.TherapyMode);
             }
 
@@ -196,7 +196,8 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             Assert.IsType<SleepTrendSummary2>(Assert.Single(trendOnly.SessionStatistics));
         }
 
-        // A: a record holding 0xFE; B: event code 7; C: no histogram; D: a plain session.
+        // Profile sessions A: a record holding 0xFE; B: event code 7; C: no histogram, kept without one; D: a plain session.
+        // Trend sessions: an empty one at A, set aside, and a plain one at B.
         [Fact]
         public void PacketsThatCannotBeReadAreSetAsideAndTheRestAreKept()
         {
@@ -204,22 +205,22 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             CardImage image = SleepCard(7, new[] { starts[0], starts[1], starts[3] },
                 CardImage.Join(Profile(0x05, starts[0], 0xFE0C, 0x0000), Profile(0x05, starts[1], 0x001C), Profile(0x05, starts[2], 0x0000),
                     Profile(0x05, starts[3], 0x0000)),
-                new byte[0]);
+                CardImage.Join(CardImage.Packet(0x06, CardImage.Seconds(starts[0])), Trend(0x06, starts[1], Mode(0))));
 
             SleepDeviceCDB cdb = Cdb(image);
 
-            Assert.Equal(new[] { starts[0], starts[3] }, cdb.ProfileSessions.Select(s => s.SessionStartTime));
+            Assert.Equal(new[] { starts[0], starts[2], starts[3] }, cdb.ProfileSessions.Select(s => s.SessionStartTime));
             Assert.Equal("set CPAPMask@0=10 ToFlex@30=4 SmoothedLeakUpdate@30=4", CardImage.Events(cdb.ProfileSessions[0]));
+            Assert.Empty(cdb.ProfileSessions[1].SessionStatistics);
+            Assert.Equal(starts[1], Assert.Single(cdb.LongTermTrendSessions).SessionStartTime);
         }
 
         [Fact]
-        public void CreateRefusesAPacketOfAnotherKindAndAnEmptyTrend()
+        public void CreateRefusesAPacketOfAnotherKind()
         {
             CardImage wrongKind = SleepCard(3, new[] { CardImage.Night }, Trend(0x04, CardImage.Night, new byte[17]), new byte[0]);
-            CardImage emptyTrend = SleepCard(3, new DateTime[0], new byte[0], CardImage.Packet(0x04, CardImage.Seconds(CardImage.Night)));
 
             Assert.Equal("CDB - Unexpected Event Type", Assert.Throws<InvalidSmartcardFormatException>(() => wrongKind.Read()).Message);
-            Assert.Equal("CDB - Long Term: CDB: Trend Log Empty", Assert.Throws<InvalidSmartcardFormatException>(() => emptyTrend.Read()).Message);
         }
 
         // The histogram starts 11 bytes before the end of its region: it wraps mid-word.

@@ -65,7 +65,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             Assert.Equal(TherapyModes.CPAP, session.TherapyMode);
             Assert.Equal(TimeSpan.FromSeconds(430), session.Duration);
             Assert.Equal("MachineOn@0 TherapyOn@0 set CPAP@0=10 set RiseTime@0=1 set BackUpRate@0=8 "
-                + "EvaluationStart@30 CircuitDisconnect@0 Ti@0=7 "
+                + "EvaluationStart@30 CircuitDisconnect@0 Apnea@0=7 "
                 + "TherapyOn@170 set CPAP@170=10 set RiseTime@170=1 set BackUpRate@170=8 "
                 + "CPAP@290=10 SmartcardAvgIntentionalLeak@290=10 SmartCardAvgExhaledTidalVolume@290=300 SmartcardPeakInsFlow@290=20 "
                 + "PctTrigPresBreaths@290=0 BreathRate@290=12 TidalVolume@290=3.6 SmartcardRRatio@290=25 "
@@ -123,12 +123,12 @@ namespace CalveLin.TherapyParsing.SmartCard.Tests
             Assert.Equal(TherapyModes.APAC, session.TherapyMode);
             Assert.Equal(TimeSpan.FromSeconds(295), session.Duration);
             Assert.Equal("CompleteStartSequence@10 StartingBlower@10 set TriggerPressure@10=6 set MaxPressure@10=20 set MinEpap@10=3 "
-                + "set MinPressure@10=5 set TriggerPressure@10=5 set DhEpap@10=8 "
+                + "set MinPressure@10=5 set Ramp@10=5 set DhEpap@10=8 "
                 + "IpapChange@130=14 EpapChange@130=6 PeakFlowRate@130=35 PeakMinuteVentilation@130=120 AverageLeak@130=15 "
                 + "RespiratoryRate@130=18 PeakVolume@130=33 PositiveEvent@10=5 NoBreathAlarm@10 HighLeakAlarm@10 LowPressure@130=13 "
                 + "AutoHumidifierOn@10 AutoHumidifierOff@70 NegativeEvent@10 UserComment@10 "
                 + "StopPressingStartStopTwice@170 HighPressureAlarm@130 PositiveEvent@130=3 PositiveEvent@130 "
-                + "StartingBlower@295 set TriggerPressure@295=5 set MaxPressure@295=20 set MinEpap@295=3 set MinPressure@295=5 "
+                + "StartingBlower@295 set TriggerPressure@295=6 set MaxPressure@295=20 set MinEpap@295=3 set MinPressure@295=5 set Ramp@295=5 "
                 + "set DhEpap@295=8", CardImage.Events(session));
 
             TherapySession trend = Assert.Single(cdb.LongTermTrendSessions);

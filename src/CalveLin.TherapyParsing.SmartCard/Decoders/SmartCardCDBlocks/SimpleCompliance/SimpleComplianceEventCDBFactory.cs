@@ -395,6 +395,8 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.SimpleCom
 
                break;
             case SimpleComplianceType.BiLevel:
+            case SimpleComplianceType.MicroBiPaP:
+            case SimpleComplianceType.MicroBiFlex:
                SettingsChangeEvent initialIPAPPressureBPChange = new SettingsChangeEvent(
                    SettingsChangeEventType.IPAP, 
                    SettingsChangeEvent.CalcRelativeTime(simpleComplianceSession.LastEventRelativeTime, 0), 
@@ -419,13 +421,13 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.SimpleCom
                SettingsChangeEvent initialMINSmartAutoPressureFlowChange = new SettingsChangeEvent(
                    SettingsChangeEventType.AutoCPAPMin, 
                    SettingsChangeEvent.CalcRelativeTime(simpleComplianceSession.LastEventRelativeTime, 0), 
-                   rawComplianceEventSession[eventPosition++]);
+                   getPressureVal(simpleComplianceType, rawComplianceEventSession[eventPosition++]));
                simpleComplianceSession.AddEvent(initialMINSmartAutoPressureFlowChange);
 
                SettingsChangeEvent initialMAXSmartAutoPressureFlowChange = new SettingsChangeEvent(
                    SettingsChangeEventType.AutoCPAPMax, 
                    SettingsChangeEvent.CalcRelativeTime(simpleComplianceSession.LastEventRelativeTime, 0), 
-                   rawComplianceEventSession[eventPosition++]);
+                   getPressureVal(simpleComplianceType, rawComplianceEventSession[eventPosition++]));
                simpleComplianceSession.AddEvent(initialMAXSmartAutoPressureFlowChange);
 
                PressureChangeEvent initialPrescriptionMinSmartCPAPChange = new PressureChangeEvent(PressureChangeEventType.PrescribedCPAP, 
@@ -1042,7 +1044,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.SimpleCom
                byte newPressure2 = rawComplianceEventSession[index + 1];
                byte minutesAfterRecordingBegan3 = rawComplianceEventSession[index + 2];
              SettingsChangeEvent minSmartCPAPChange = new SettingsChangeEvent(SettingsChangeEventType.AutoCPAPMin, 
-                     SettingsChangeEvent.CalcRelativeTime(simpleComplianceSession.LastEventRelativeTime, minutesAfterRecordingBegan3 * 60u), newPressure2);
+                     SettingsChangeEvent.CalcRelativeTime(simpleComplianceSession.LastEventRelativeTime, minutesAfterRecordingBegan3 * 60u), getPressureVal(simpleComplianceType, newPressure2));
                  simpleComplianceSession.AddEvent(minSmartCPAPChange);
                  index += 3;
           }
@@ -1082,7 +1084,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.SimpleCom
             byte newPressure3 = rawComplianceEventSession[index + 1];
             byte minutesAfterRecordingBegan4 = rawComplianceEventSession[index + 2];
             SettingsChangeEvent maxSmartCPAPChange = new SettingsChangeEvent(SettingsChangeEventType.AutoCPAPMax, 
-                   SettingsChangeEvent.CalcRelativeTime(simpleComplianceSession.LastEventRelativeTime, minutesAfterRecordingBegan4 * 60u), newPressure3);
+                   SettingsChangeEvent.CalcRelativeTime(simpleComplianceSession.LastEventRelativeTime, minutesAfterRecordingBegan4 * 60u), getPressureVal(simpleComplianceType, newPressure3));
             simpleComplianceSession.AddEvent(maxSmartCPAPChange);
             index += 3;
          }

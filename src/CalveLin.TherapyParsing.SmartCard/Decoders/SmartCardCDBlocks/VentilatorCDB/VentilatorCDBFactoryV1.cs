@@ -338,7 +338,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.Ventilato
             float apnea = (float)(((uint)(val >> TransitionApneaShift)) & TransitionApneaMask);
             if (apnea > 0)
             {
-                TherapyEvent apneaEvent = new TherapyEvent(TherapyEventType.Ti, session.LastEventRelativeTime - TimeSpan.FromSeconds(valueTransition), apnea);
+                TherapyEvent apneaEvent = new TherapyEvent(TherapyEventType.Apnea, session.LastEventRelativeTime - TimeSpan.FromSeconds(valueTransition), apnea);
 
                 session.AddWithoutAdjustingRelativeTime(apneaEvent);
             }

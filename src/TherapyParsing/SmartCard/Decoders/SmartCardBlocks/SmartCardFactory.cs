@@ -162,7 +162,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardBlocks
 
             // Now process the CDB
             CardDataBlock cdb = scT0.CDB;
-            IDeviceDataFormatFactory cdbFactory = new CardDataBlockFactory(cdb.Version);
+            IDeviceDataFormatFactory cdbFactory = new CardDataBlockFactory(cdb == null ? CardDataBlockVersion.Error : cdb.Version);
             cdbFactory.Convert(ptd, cdb);
             
         }

@@ -347,7 +347,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardBlocks
 
             float MaxPSValue = (float)parseFloatValue16(data, offset, PRESSURE_SCALE);
             offset += 2;
-            cpb.AddDeviceSetting(new DeviceSetting(DataElements.TD.MaxEPAP, MaxPSValue));
+            cpb.AddDeviceSetting(new DeviceSetting(DataElements.TD.MaxPS, MaxPSValue));
 
             ushort minPSValue = (ushort)parseIntValue16(data, offset);
             offset += 2;
@@ -373,7 +373,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardBlocks
 
             float MaxPSValue = (float)parseFloatValue16(data, offset, PRESSURE_SCALE);
             offset += 2;
-            cpb.AddDeviceSetting(new DeviceSetting(DataElements.TD.MaxEPAP, MaxPSValue));
+            cpb.AddDeviceSetting(new DeviceSetting(DataElements.TD.MaxPS, MaxPSValue));
 
             ushort minPSValue = (ushort)parseIntValue16(data, offset);
             offset += 2;
@@ -405,7 +405,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardBlocks
 
             float MaxPSValue = (float)parseFloatValue16(data, offset, PRESSURE_SCALE);
             offset += 2;
-            cpb.AddDeviceSetting(new DeviceSetting(DataElements.TD.MaxEPAP, MaxPSValue));
+            cpb.AddDeviceSetting(new DeviceSetting(DataElements.TD.MaxPS, MaxPSValue));
 
             cpb.AddDeviceSetting(new DeviceSetting(DataElements.TD.SmartStartLevel, data[offset++]));
             cpb.AddDeviceSetting(new DeviceSetting(DataElements.TD.IPAPHighLimit, data[offset++]));

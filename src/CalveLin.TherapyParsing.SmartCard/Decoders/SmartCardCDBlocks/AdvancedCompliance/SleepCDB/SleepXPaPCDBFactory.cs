@@ -185,7 +185,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
                 if (settingType == 10 || settingType == 11)
                 {
                     setChangeEventType = (settingType == 10) ? SettingsChangeEventType.MinTherapyPressure : SettingsChangeEventType.MaxTherapyPressure;
-                    val = encodedValue;
+                    val = getPressureSettingHalfCMRes(encodedValue);
                 }
                 else
                 {

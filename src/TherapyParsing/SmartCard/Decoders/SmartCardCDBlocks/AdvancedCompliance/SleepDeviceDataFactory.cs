@@ -234,11 +234,18 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
             TherapySession tSession = null;
             foreach (RawSession rawSession in rawSessions)
             {
-                tSession = CreateTrendSession(rawSession);
-                if (tSession != null)
+                try
                 {
-                    tSession.Duration = tSession.LastEventRelativeTime;
-                    tSessions.Add(tSession);
+                    tSession = CreateTrendSession(rawSession);
+                    if (tSession != null)
+                    {
+                        tSession.Duration = tSession.LastEventRelativeTime;
+                        tSessions.Add(tSession);
+                    }
+                }
+                catch (TherapyDataContainers.Exception.InvalidSmartcardFormatException tdcEx)
+                {
+                    Log.LogError("Unable to parse trend session.  Session discarded.", tdcEx, tdcEx.GetType());
                 }
             }
             return tSessions;
@@ -321,11 +328,11 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
                     if (tSession.SessionStartTime == hd.HistogramStartTime)
                     {
                         tSession.AddStatistics(hd);
-                        newProfileSessions.Add(tSession);
                         histograms.RemoveAt(j);                        
                         break;
                     }
                 }// for j
+                newProfileSessions.Add(tSession);
             }// foreach(session)
 
             profileSessions = newProfileSessions;

@@ -609,7 +609,7 @@ internal class VentilatorCDBFactoryV2 : VentilatorCDBFactory
         offset = 1;
         bitlen2 = 5;
         var rampStartPress = (float)rs.extractBits(4, offset, bitlen2);
-        ParseSettingsChange(rampStartPress + 4, SettingsChangeEventType.TriggerPressure, session, settingsLogic);
+        ParseSettingsChange(rampStartPress + 4, SettingsChangeEventType.Ramp, session, settingsLogic);
 
         offset = 6;
         var dhEPAP = (float)rs.extractBits(4, offset, bitlen2);

@@ -61,8 +61,8 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardBlocks
             if(accum == data[cdcb.RecordedChecksumOneOffset] && (data[cdcb.ValidFlagOneOffset] == 1))
             {
                 cdcb.ValidFlag = 1;
-                cdcb.BeginData = ((uint)data[cdcb.HeadPtrOneOffset] << 8) + (uint)data[cdcb.HeadPtrOneOffset + 1];
-                cdcb.EndData = ((uint)data[cdcb.TailPtrOneOffset] << 8) + (uint)data[cdcb.TailPtrOneOffset + 1];
+                cdcb.BeginData = ((uint)data[cdcb.HeadPtrOneOffset] << 8) + data[cdcb.HeadPtrOneOffset + 1];
+                cdcb.EndData = ((uint)data[cdcb.TailPtrOneOffset] << 8) + data[cdcb.TailPtrOneOffset + 1];
                 cdcb.ComputedControlBlockChecksum = accum;
                 cdcb.RecordedControlBlockChecksum = accum;
             }
@@ -76,8 +76,8 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardBlocks
                 cdcb.ComputedControlBlockChecksum = accum;
 
                 cdcb.ValidFlag = data[cdcb.ValidFlagTwoOffset];
-                cdcb.BeginData = ((uint)data[cdcb.HeadPtrTwoOffset] << 8) + (uint)data[cdcb.HeadPtrTwoOffset + 1];
-                cdcb.EndData = ((uint)data[cdcb.TailPtrTwoOffset] << 8) + (uint)data[cdcb.TailPtrTwoOffset + 1];
+                cdcb.BeginData = ((uint)data[cdcb.HeadPtrTwoOffset] << 8) + data[cdcb.HeadPtrTwoOffset + 1];
+                cdcb.EndData = ((uint)data[cdcb.TailPtrTwoOffset] << 8) + data[cdcb.TailPtrTwoOffset + 1];
                 cdcb.RecordedControlBlockChecksum = data[cdcb.RecordedChecksumTwoOffset];
             }
 

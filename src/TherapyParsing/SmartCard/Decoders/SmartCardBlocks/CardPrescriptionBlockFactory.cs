@@ -349,9 +349,9 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardBlocks
             offset += 2;
             cpb.AddDeviceSetting(new DeviceSetting(DataElements.TD.MaxPS, MaxPSValue));
 
-            ushort minPSValue = (ushort)parseIntValue16(data, offset);
+            ushort minPSValue = parseIntValue16(data, offset);
             offset += 2;
-            cpb.AddDeviceSetting(new DeviceSetting(DataElements.TD.MinPS, (object)minPSValue));
+            cpb.AddDeviceSetting(new DeviceSetting(DataElements.TD.MinPS, minPSValue));
 
             cpb.AddDeviceSetting(new DeviceSetting(DataElements.TD.EPRLevel, data[offset++]));
             cpb.AddDeviceSetting(new DeviceSetting(DataElements.TD.EPRType, data[offset++]));
@@ -375,9 +375,9 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardBlocks
             offset += 2;
             cpb.AddDeviceSetting(new DeviceSetting(DataElements.TD.MaxPS, MaxPSValue));
 
-            ushort minPSValue = (ushort)parseIntValue16(data, offset);
+            ushort minPSValue = parseIntValue16(data, offset);
             offset += 2;
-            cpb.AddDeviceSetting(new DeviceSetting(DataElements.TD.MinPS, (object)minPSValue));
+            cpb.AddDeviceSetting(new DeviceSetting(DataElements.TD.MinPS, minPSValue));
 
             cpb.AddDeviceSetting(new DeviceSetting(DataElements.TD.IPAPHighLimit, data[offset++]));
 
@@ -458,7 +458,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardBlocks
 
         static float parseFloatValue8(byte[] data, uint offset, int scale)
         {
-            float value = (float)data[offset];
+            float value = data[offset];
             value /= scale;
             return value;
         }
@@ -468,7 +468,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardBlocks
             ushort tmpValue = (ushort)(data[offset] << 8);
             tmpValue += data[offset+1];
 
-            float value = (float)tmpValue;
+            float value = tmpValue;
             value /= scale;
             return value;
         }

@@ -47,7 +47,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardBlocks
                 ushort info = (ushort)((data[currentBlockStart] << 8) + data[currentBlockStart + 1]);
 
                 // Based on the SmartCard ID, create the right type of SmartCard
-                if (info == 21065)
+                if (info == SmartCardTypeZero.TypeZeroCardID)
                 {
                     byte type = data[2];
                     switch (type)
@@ -60,7 +60,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardBlocks
                         // Handle types other than 0 as we go to the next smartcard
                         default:
                             {
-                                ddf = new SmartCardBase((ushort)21065, data[2]);
+                                ddf = new SmartCardBase(SmartCardTypeZero.TypeZeroCardID, data[2]);
                                 break;
                             }
                     }
@@ -112,19 +112,19 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardBlocks
                     CardInformationBlockV0 cib = (CardInformationBlockV0)cibFactory.Create(data, 0, currentBlockStart);
 
                     IDeviceDataFormatFactoryFromSmartCard uidbFactory = new UserIDBlockFactory();
-                    UserIDBlock uidb = (UserIDBlock)uidbFactory.Create(data, (uint)cib.StartAddrUIDB, (uint)cib.EndAddrUIDB);
+                    UserIDBlock uidb = (UserIDBlock)uidbFactory.Create(data, cib.StartAddrUIDB, cib.EndAddrUIDB);
                     
                     IDeviceDataFormatFactoryFromSmartCard cpbFactory = new CardPrescriptionBlockFactory();
-                    CardPrescriptionBlock cpb = (CardPrescriptionBlock)cpbFactory.Create(data, (uint)cib.StartAddrCPB, (uint)cib.EndAddrCPB);
+                    CardPrescriptionBlock cpb = (CardPrescriptionBlock)cpbFactory.Create(data, cib.StartAddrCPB, cib.EndAddrCPB);
 
                     IDeviceDataFormatFactoryFromSmartCard cdcbFactory = new CardDataControlBlockFactory();
-                    CardDataControlBlock cdcb = (CardDataControlBlock)cdcbFactory.Create(data, (uint)cib.StartAddrCDCB, (uint)cib.EndAddrCDCB);
+                    CardDataControlBlock cdcb = (CardDataControlBlock)cdcbFactory.Create(data, cib.StartAddrCDCB, cib.EndAddrCDCB);
 
                     CardDataBlock cdb = null;
                     if (cdcb is CardDataControlBlockV0)
                     {
                         CardDataControlBlockV0 cdcbV0 = (CardDataControlBlockV0)cdcb;
-                        IDeviceDataFormatFactoryFromSmartCard cdbFactory = new CardDataBlockFactory(cdcbV0.CDBVersion, (uint)cib.StartAddrCDB, (uint)cib.EndAddrCDB);
+                        IDeviceDataFormatFactoryFromSmartCard cdbFactory = new CardDataBlockFactory(cdcbV0.CDBVersion, cib.StartAddrCDB, cib.EndAddrCDB);
                         cdb = (CardDataBlock)cdbFactory.Create(data, cdcbV0.BeginData, cdcbV0.EndData);
                     }
                     

@@ -86,27 +86,27 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardBlocks
             char[] nullChars = { (char)0x00 };
 
             char[] personalID = new char[16];
-            Array.Copy(data, (long)uidbV2.PersonalIDOffset, personalID, 0, 16);
+            Array.Copy(data, uidbV2.PersonalIDOffset, personalID, 0, 16);
             uidbV2.PersonalID = new string(personalID).TrimEnd(nullChars);
 
             char[] patientFName = new char[25];
-            Array.Copy(data, (long)uidbV2.PatientFNameOffset, patientFName, 0, 25);
+            Array.Copy(data, uidbV2.PatientFNameOffset, patientFName, 0, 25);
             uidbV2.PatientFName = new string(patientFName).TrimEnd(nullChars);
 
             char[] patientLName = new char[25];
-            Array.Copy(data, (long)uidbV2.PatientLNameOffset, patientLName, 0, 25);
+            Array.Copy(data, uidbV2.PatientLNameOffset, patientLName, 0, 25);
             uidbV2.PatientLName = new string(patientLName).TrimEnd(nullChars);
 
             char[] serialNumber = new char[10];
-            Array.Copy(data, (long)uidbV2.SerialNumberOffset, serialNumber, 0, 10);
+            Array.Copy(data, uidbV2.SerialNumberOffset, serialNumber, 0, 10);
             uidbV2.SerialNumber = new string(serialNumber).TrimEnd(nullChars);
 
             char[] modelNumber = new char[10];
-            Array.Copy(data, (long)uidbV2.ModelNumberOffset, modelNumber, 0, 10);
+            Array.Copy(data, uidbV2.ModelNumberOffset, modelNumber, 0, 10);
             uidbV2.ModelNumber = new string(modelNumber).TrimEnd(nullChars);
 
             char[] textData = new char[32];
-            Array.Copy(data, (long)uidbV2.TextDataOffset, textData, 0, 32);
+            Array.Copy(data, uidbV2.TextDataOffset, textData, 0, 32);
             uidbV2.TextData = new string(textData).TrimEnd(nullChars);
 
             return uidbV2;

@@ -366,11 +366,11 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
                 checksum += data[byteLoop];
             }
 
-            if (checksum == data[bccPos] && data[validFlagPos] == (byte)1)
+            if (checksum == data[bccPos] && data[validFlagPos] == 1)
             {
-                histoCCB.Valid = (data[validFlagPos] == (byte)1);
-                histoCCB.BeginData = ((uint)data[validFlagPos + 1] << 8) + (uint)data[validFlagPos + 2];
-                histoCCB.NumberItems = ((uint)data[validFlagPos + 3] << 8) + (uint)data[validFlagPos + 4];
+                histoCCB.Valid = (data[validFlagPos] == 1);
+                histoCCB.BeginData = ((uint)data[validFlagPos + 1] << 8) + data[validFlagPos + 2];
+                histoCCB.NumberItems = ((uint)data[validFlagPos + 3] << 8) + data[validFlagPos + 4];
             }
             else
             {
@@ -383,11 +383,11 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
                     checksum += data[byteLoop];
                 }
 
-                if (checksum == data[bccPos] && data[validFlagPos] == (byte)1)
+                if (checksum == data[bccPos] && data[validFlagPos] == 1)
                 {
-                    histoCCB.Valid = (data[validFlagPos] == (byte)1);
-                    histoCCB.BeginData = ((uint)data[validFlagPos + 1] << 8) + (uint)data[validFlagPos + 2];
-                    histoCCB.NumberItems = ((uint)data[validFlagPos + 3] << 8) + (uint)data[validFlagPos + 4];
+                    histoCCB.Valid = (data[validFlagPos] == 1);
+                    histoCCB.BeginData = ((uint)data[validFlagPos + 1] << 8) + data[validFlagPos + 2];
+                    histoCCB.NumberItems = ((uint)data[validFlagPos + 3] << 8) + data[validFlagPos + 4];
                 }
                 else
                 {
@@ -405,11 +405,11 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
                 checksum += data[byteLoop];
             }
 
-            if (checksum == data[bccPos] && data[validFlagPos] == (byte)1)
+            if (checksum == data[bccPos] && data[validFlagPos] == 1)
             {
-                subCCB.Valid = (data[validFlagPos] == (byte)1);
-                subCCB.BeginData = ((uint)data[validFlagPos + 1] << 8) + (uint)data[validFlagPos + 2];
-                subCCB.EndData = ((uint)data[validFlagPos + 3] << 8) + (uint)data[validFlagPos + 4];
+                subCCB.Valid = (data[validFlagPos] == 1);
+                subCCB.BeginData = ((uint)data[validFlagPos + 1] << 8) + data[validFlagPos + 2];
+                subCCB.EndData = ((uint)data[validFlagPos + 3] << 8) + data[validFlagPos + 4];
             }
             else
             {
@@ -422,11 +422,11 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
                     checksum += data[byteLoop];
                 }
 
-                if (checksum == data[bccPos] && data[validFlagPos] == (byte)1)
+                if (checksum == data[bccPos] && data[validFlagPos] == 1)
                 {
-                    subCCB.Valid = (data[validFlagPos] == (byte)1);
-                    subCCB.BeginData = ((uint)data[validFlagPos + 1] << 8) + (uint)data[validFlagPos + 2];
-                    subCCB.EndData = ((uint)data[validFlagPos + 3] << 8) + (uint)data[validFlagPos + 4];
+                    subCCB.Valid = (data[validFlagPos] == 1);
+                    subCCB.BeginData = ((uint)data[validFlagPos + 1] << 8) + data[validFlagPos + 2];
+                    subCCB.EndData = ((uint)data[validFlagPos + 3] << 8) + data[validFlagPos + 4];
                 }
                 else
                 {

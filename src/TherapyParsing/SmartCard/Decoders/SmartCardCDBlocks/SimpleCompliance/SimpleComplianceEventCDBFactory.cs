@@ -111,7 +111,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.SimpleCom
 
             // --------------------------First Octet of Compliance Event is Therapy Mode type code ----------
             // check therapy mode
-            byte val = (byte)rawComplianceEventSession[(int)ComplianceEventLogLayout.ComplianceEventType];
+            byte val = rawComplianceEventSession[(int)ComplianceEventLogLayout.ComplianceEventType];
             if (!CheckComplianceType(out parsedTherapyMode, out parsedComplianceType, val))
             {
                // BAD session content - this session should be discarded. Do checks on all the content first. 

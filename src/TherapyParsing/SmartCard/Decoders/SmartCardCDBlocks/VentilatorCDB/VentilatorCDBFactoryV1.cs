@@ -228,7 +228,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.Ventilato
             }
 
             // IPAP
-            float valueIPAP = (float)(((uint)(val >> FullIpapShift) & FullIpapMask) + 4);
+            float valueIPAP = ((uint)(val >> FullIpapShift) & FullIpapMask) + 4;
             if (!session.IsSessionCPaPMode)
             {
                 PressureChangeEvent pressureEventIPAP = new PressureChangeEvent(PressureChangeEventType.IPAP, delta, valueIPAP);
@@ -236,7 +236,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.Ventilato
             }
 
             // EPAP/CPAP
-            float valueEPAP = (float)(((uint)(val >> FullEpapShift) & FullEpapMask) + 4);
+            float valueEPAP = ((uint)(val >> FullEpapShift) & FullEpapMask) + 4;
             PressureChangeEvent pressureEventEPAP = null;
 
             if (session.IsSessionCPaPMode)
@@ -280,7 +280,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.Ventilato
             session.AddEvent(tidalvolumeEvent);
 
             // Insp/Expiratory
-            float valueInsExpiratory = (float)(((uint)(val >> FullTiApneaShift) & FullTiApneaMask));
+            float valueInsExpiratory = ((uint)(val >> FullTiApneaShift) & FullTiApneaMask);
             if (valueInsExpiratory >= 101)
             {
                 valueInsExpiratory -= 100;
@@ -335,7 +335,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.Ventilato
             uint valueTransitionAlarm = (uint)(val >> TransitionPatientAlarmShift) & TransitionPatientAlarmMask;
             MapPatientAlarmFlags(valueTransitionAlarm, session, TimeSpan.FromSeconds(valueTransition));
 
-            float apnea = (float)(((uint)(val >> TransitionApneaShift)) & TransitionApneaMask);
+            float apnea = ((uint)(val >> TransitionApneaShift)) & TransitionApneaMask;
             if (apnea > 0)
             {
                 TherapyEvent apneaEvent = new TherapyEvent(TherapyEventType.Apnea, session.LastEventRelativeTime - TimeSpan.FromSeconds(valueTransition), apnea);
@@ -373,7 +373,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.Ventilato
             session.TherapyMode = GetDeviceMode((uint)(val >> BlowerOnModeShift) & BlowerOnModeMask);
 
             // IPAP 
-            float ipap = (float)(((uint)(val >> BlowerOnIpapShift)) & BlowerOnIpapMask);
+            float ipap = ((uint)(val >> BlowerOnIpapShift)) & BlowerOnIpapMask;
 
             if (session.IsSessionCPaPMode)
             {
@@ -385,16 +385,16 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.Ventilato
             {
                 ParseSettingsChange(ipap + 4, SettingsChangeEventType.IPAP, session, settingsLogic);
 
-                float epap = (float)(((uint)(val >> BlowerOnEpapShift)) & BlowerOnEpapMask);
+                float epap = ((uint)(val >> BlowerOnEpapShift)) & BlowerOnEpapMask;
                 ParseSettingsChange(epap + 4, SettingsChangeEventType.EPAP, session, settingsLogic);
             }
 
             // RiseTime/Ramp
-            float risetime = (float)(((uint)(val >> BlowerOnFlexShift)) & BlowerOnFlexMask);
+            float risetime = ((uint)(val >> BlowerOnFlexShift)) & BlowerOnFlexMask;
             ParseSettingsChange(risetime, SettingsChangeEventType.RiseTime, session, settingsLogic);
 
             // Breath Rate
-            float breathrate = (float)(((uint)(val >> BlowerOnBreathShift)) & BlowerOnBreathMask);
+            float breathrate = ((uint)(val >> BlowerOnBreathShift)) & BlowerOnBreathMask;
             ParseSettingsChange(breathrate, SettingsChangeEventType.BackUpRate, session, settingsLogic);
         }
 

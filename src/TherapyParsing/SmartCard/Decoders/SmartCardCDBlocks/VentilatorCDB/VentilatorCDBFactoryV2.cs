@@ -172,7 +172,7 @@ internal class VentilatorCDBFactoryV2 : VentilatorCDBFactory
 
         var deviceMode = GetDeviceMode(modeBits);
 
-        ((TherapyDeviceSummary)v2summary).TherapyMode = deviceMode;
+        v2summary.TherapyMode = deviceMode;
 
         // Also adjust the mode for the session
         trendSession.TherapyMode = deviceMode;

@@ -150,22 +150,22 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.Ventilato
             }
 
             //EPAP Pressure Setting   7 bytes = 6 b0-5
-            float epap = (float)(rs.extractBits(0, 0, 6) + 4);
+            float epap = rs.extractBits(0, 0, 6) + 4;
             PressureChangeEvent ventPressSet = new PressureChangeEvent(PressureChangeEventType.EpapMinimum, thisTime, epap);
             session.AddEvent(ventPressSet);
 
             //IPAP Pressure Setting b6-7
-            float ipap = (float)(rs.extractBits(0, 6, 5) + 4);
+            float ipap = rs.extractBits(0, 6, 5) + 4;
             PressureChangeEvent ventPressSetMax = new PressureChangeEvent(PressureChangeEventType.EpapMaximum, thisTime, ipap);
             session.AddEvent(ventPressSetMax);
 
             //Pressure Support Minimum Setting 8 bytes
-            float psMin = (float)(rs.extractBits(1, 3, 5) + 4);
+            float psMin = rs.extractBits(1, 3, 5) + 4;
             FlowEvent psSetMin = new FlowEvent(FlowEventType.PsMinimum, thisTime, psMin);
             session.AddEvent(psSetMin);
 
             //Pressure Support Maximum Setting
-            float psMax = (float)(rs.extractBits(2, 0, 5) + 4);
+            float psMax = rs.extractBits(2, 0, 5) + 4;
             FlowEvent psSetMax = new FlowEvent(FlowEventType.PsMaximum, thisTime, psMax);
             session.AddEvent(psSetMax);
 
@@ -204,11 +204,11 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.Ventilato
 
             //MaskCurrentLeak 
             uint leakRate = rs.extractBits(4, 1, 6);
-            FlowEvent leakRateAtEvent = new FlowEvent(FlowEventType.LeakRateAt95Pct, thisTime, (float)leakRate);
+            FlowEvent leakRateAtEvent = new FlowEvent(FlowEventType.LeakRateAt95Pct, thisTime, leakRate);
             session.AddEvent(leakRateAtEvent);
             //LeakRateCurrent
             uint maskSeal = rs.extractBits(4, 7, 7);
-            FlowEvent maskSealEvent = new FlowEvent(FlowEventType.LeakRateAverage, thisTime, (float)maskSeal);
+            FlowEvent maskSealEvent = new FlowEvent(FlowEventType.LeakRateAverage, thisTime, maskSeal);
             session.AddEvent(maskSealEvent);
 
 
@@ -318,27 +318,27 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.Ventilato
             start += bitCount;
             
             bitCount = 2;
-            trendSummary.FlexSetting = (float)rawSession.extractBits(index, start, bitCount);
+            trendSummary.FlexSetting = rawSession.extractBits(index, start, bitCount);
             start += bitCount;
             
             bitCount = 5;
-            trendSummary.MaxPressureSetting = (float)(4 + rawSession.extractBits(index, start, bitCount));
+            trendSummary.MaxPressureSetting = 4 + rawSession.extractBits(index, start, bitCount);
             start += bitCount;
             
             bitCount = 5;
-            trendSummary.MinEPAPSetting = (float)(4 + rawSession.extractBits(index, start, bitCount));
+            trendSummary.MinEPAPSetting = 4 + rawSession.extractBits(index, start, bitCount);
             start += bitCount;
             
             bitCount = 5;
-            trendSummary.MaxEPAPSetting = (float)(4 + rawSession.extractBits(index, start, bitCount));
+            trendSummary.MaxEPAPSetting = 4 + rawSession.extractBits(index, start, bitCount);
             start += bitCount;
             
             bitCount = 5;
-            trendSummary.MinPressureSupportSetting = (float)rawSession.extractBits(index, start, bitCount);
+            trendSummary.MinPressureSupportSetting = rawSession.extractBits(index, start, bitCount);
             start += bitCount;
             
             bitCount = 5;
-            trendSummary.MaxPressureSupportSetting = (float)rawSession.extractBits(index, start, bitCount);
+            trendSummary.MaxPressureSupportSetting = rawSession.extractBits(index, start, bitCount);
             start += bitCount;
             
             bitCount = 5;
@@ -346,43 +346,43 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.Ventilato
             start += bitCount;
 
             bitCount = 7;
-            trendSummary.PctPatientTriggeredBreaths = (float)rawSession.extractBits(index, start, bitCount);
+            trendSummary.PctPatientTriggeredBreaths = rawSession.extractBits(index, start, bitCount);
             start += bitCount;
             
             bitCount = 7;
-            trendSummary.PctNightInVariableBreathing = (float)rawSession.extractBits(index, start, bitCount);
+            trendSummary.PctNightInVariableBreathing = rawSession.extractBits(index, start, bitCount);
             start += bitCount;
             
             bitCount = 7;
-            trendSummary.PctNightInCSR = (float)rawSession.extractBits(index, start, bitCount);
+            trendSummary.PctNightInCSR = rawSession.extractBits(index, start, bitCount);
             start += bitCount;
 
             bitCount = 8;
-            trendSummary.ClearAirwayApneaIndex = (float)rawSession.extractBits(index, start, bitCount);
+            trendSummary.ClearAirwayApneaIndex = rawSession.extractBits(index, start, bitCount);
             start += bitCount;
             
             bitCount = 8;
-            trendSummary.ObstructedAirwayApneaIndex = (float)rawSession.extractBits(index, start, bitCount);
+            trendSummary.ObstructedAirwayApneaIndex = rawSession.extractBits(index, start, bitCount);
             start += bitCount;
             
             bitCount = 8;
-            trendSummary.HypopneaIndex = (float)rawSession.extractBits(index, start, bitCount);
+            trendSummary.HypopneaIndex = rawSession.extractBits(index, start, bitCount);
             start += bitCount;
             
             bitCount = 8;
-            trendSummary.LargeLeakAHIndex = (float)rawSession.extractBits(index, start, bitCount);
+            trendSummary.LargeLeakAHIndex = rawSession.extractBits(index, start, bitCount);
             start += bitCount;
             
             bitCount = 8;
-            trendSummary.SevereSnoreIndex = (float)rawSession.extractBits(index, start, bitCount);
+            trendSummary.SevereSnoreIndex = rawSession.extractBits(index, start, bitCount);
             start += bitCount;
             
             bitCount = 8;
-            trendSummary.FlowLimitationIndex = (float)rawSession.extractBits(index, start, bitCount);
+            trendSummary.FlowLimitationIndex = rawSession.extractBits(index, start, bitCount);
             start += bitCount;
             
             bitCount = 8;
-            trendSummary.ObstructedBreathingIndex = (float)rawSession.extractBits(index, start, bitCount);
+            trendSummary.ObstructedBreathingIndex = rawSession.extractBits(index, start, bitCount);
             start += bitCount;
 
             bitCount = 10;
@@ -391,11 +391,11 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.Ventilato
             start += bitCount;
             
             bitCount = 5;
-            trendSummary.AverageLeak = (float)(5 * rawSession.extractBits(index, start, bitCount));
+            trendSummary.AverageLeak = 5 * rawSession.extractBits(index, start, bitCount);
             start += bitCount;
             
             bitCount = 5;
-            trendSummary.NinetyPctLeak = (float)(5 * rawSession.extractBits(index, start, bitCount));
+            trendSummary.NinetyPctLeak = 5 * rawSession.extractBits(index, start, bitCount);
             start += bitCount;
             
             bitCount = 6;
@@ -407,15 +407,15 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.Ventilato
             start += bitCount;
             
             bitCount = 5;
-            trendSummary.AverageEPAPPressure = (float)(4 + rawSession.extractBits(index, start, bitCount));
+            trendSummary.AverageEPAPPressure = 4 + rawSession.extractBits(index, start, bitCount);
             start += bitCount;
             
             bitCount = 5;
-            trendSummary.NinetyPctEPAPPressure = (float)(4 + rawSession.extractBits(index, start, bitCount));
+            trendSummary.NinetyPctEPAPPressure = 4 + rawSession.extractBits(index, start, bitCount);
             start += bitCount;
             
             bitCount = 5;
-            trendSummary.AveragePressureSupport = (float)rawSession.extractBits(index, start, bitCount);
+            trendSummary.AveragePressureSupport = rawSession.extractBits(index, start, bitCount);
 
             trendSession.AddStatistics(trendSummary);
         }

@@ -244,7 +244,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
         private static float getPressureSettingHalfCMRes(uint pressure)
         {
             float rtVal = 4.0f;
-            rtVal += (float)(pressure) * 0.5f;
+            rtVal += pressure * 0.5f;
             return rtVal;
         }
 
@@ -517,24 +517,24 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
 
             bs = 4;
 
-            trendSummary.NRAHIndex = (float)(rawSession.extractBits(index, bp, bs));
+            trendSummary.NRAHIndex = rawSession.extractBits(index, bp, bs);
             bp = bp + bs;
-            trendSummary.FlowLimitationIndex = (float)(rawSession.extractBits(index, bp, bs));
+            trendSummary.FlowLimitationIndex = rawSession.extractBits(index, bp, bs);
             bp = bp + bs;
 
             bs = 8;
 
-            trendSummary.SevereSnoringIndex = (float)(rawSession.extractBits(index, bp, bs));
+            trendSummary.SevereSnoringIndex = rawSession.extractBits(index, bp, bs);
             bp = bp + bs;
-            trendSummary.HypopneaIndex = (float)(rawSession.extractBits(index, bp, bs));
+            trendSummary.HypopneaIndex = rawSession.extractBits(index, bp, bs);
             bp = bp + bs;
-            trendSummary.ApneaIndex = (float)(rawSession.extractBits(index, bp, bs));
+            trendSummary.ApneaIndex = rawSession.extractBits(index, bp, bs);
             bp = bp + bs;
-            trendSummary.NinetyPctLeak = (float)(rawSession.extractBits(index, bp, bs));
+            trendSummary.NinetyPctLeak = rawSession.extractBits(index, bp, bs);
             bp = bp + bs;
-            trendSummary.AvgLeak = (float)(rawSession.extractBits(index, bp, bs));
+            trendSummary.AvgLeak = rawSession.extractBits(index, bp, bs);
             bp = bp + bs;
-            trendSummary.MaxLeak = (float)(rawSession.extractBits(index, bp, bs));
+            trendSummary.MaxLeak = rawSession.extractBits(index, bp, bs);
             bp = bp + bs;
 
             bs = 12;
@@ -626,25 +626,25 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
 
             bs = 4;
 
-            trendSummary.NRAHIndex = (float)(rawSession.extractBits(index, bp, bs));
+            trendSummary.NRAHIndex = rawSession.extractBits(index, bp, bs);
             bp = bp + bs;
-            trendSummary.FlowLimitationIndex = (float)(rawSession.extractBits(index, bp, bs));
+            trendSummary.FlowLimitationIndex = rawSession.extractBits(index, bp, bs);
             bp = bp + bs;
             bs = 8;
 
-            trendSummary.SevereSnoringIndex = (float)(rawSession.extractBits(index, bp, bs));
+            trendSummary.SevereSnoringIndex = rawSession.extractBits(index, bp, bs);
             bp = bp + bs;
-            trendSummary.HypopneaIndex = (float)(rawSession.extractBits(index, bp, bs));
+            trendSummary.HypopneaIndex = rawSession.extractBits(index, bp, bs);
             bp = bp + bs;
-            trendSummary.ApneaIndex = (float)(rawSession.extractBits(index, bp, bs));
+            trendSummary.ApneaIndex = rawSession.extractBits(index, bp, bs);
             bp = bp + bs;
             bs = 7;
 
-            trendSummary.NinetyPctLeak = (float)(rawSession.extractBits(index, bp, bs));
+            trendSummary.NinetyPctLeak = rawSession.extractBits(index, bp, bs);
             bp = bp + bs;
-            trendSummary.AvgLeak = (float)(rawSession.extractBits(index, bp, bs));
+            trendSummary.AvgLeak = rawSession.extractBits(index, bp, bs);
             bp = bp + bs;
-            trendSummary.MaxLeak = (float)(rawSession.extractBits(index, bp, bs));
+            trendSummary.MaxLeak = rawSession.extractBits(index, bp, bs);
             bp = bp + bs;
 
             bs = 12;
@@ -743,7 +743,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
         static private float getPressureSettingTenthCMRes(uint pressureCoding)
         {
             float interpPressureValTenth = 4.0f;
-            interpPressureValTenth += ((float)pressureCoding * 0.1f);
+            interpPressureValTenth += (pressureCoding * 0.1f);
             return interpPressureValTenth;
         }
 
@@ -862,7 +862,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
             int BS = inBS + 12;
             int span = 4;
             setting = rawSession.extractBits(index, BS, span);
-            trendSummary.FlexSetting = (float)(setting);
+            trendSummary.FlexSetting = setting;
             // start at 20th b
             BS = BS + span;
             span = 8;
@@ -891,7 +891,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
             int BS = inBS + 12;
             int span = 4;
             setting = rawSession.extractBits(index, BS, span);
-            trendSummary.FlexSetting = (float)(setting);
+            trendSummary.FlexSetting = setting;
             // start at 20th b
             BS = BS + span;
             span = 8;
@@ -979,7 +979,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
             BS = BS + span;
             span = 4;
             encvalue = rawSession.extractBits(index, BS, span);
-            trendSummary.FlexSetting = (float)(encvalue);
+            trendSummary.FlexSetting = encvalue;
             BS = BS + span;
             span = 8;
 
@@ -1056,7 +1056,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
 
             span = 4;
             encvalue = rawSession.extractBits(index, BS, span);
-            trendSummary.FlexSetting = (float)(encvalue);
+            trendSummary.FlexSetting = encvalue;
             BS = BS + span;
             span = 8;
 

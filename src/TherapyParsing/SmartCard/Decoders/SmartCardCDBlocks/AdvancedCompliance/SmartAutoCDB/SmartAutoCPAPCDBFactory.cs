@@ -273,9 +273,9 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
         {
             SettingsChangeEvent setting;
             if ((settingsVal >> 11) == 0x1B)
-                setting = new SettingsChangeEvent(SettingsChangeEventType.EpapSetting, DeviceEvent.CalcRelativeTime(autoProfileSession.LastEventRelativeTime, 0), (float)(byte)getPressureVal(settingsVal & PressureMask));
+                setting = new SettingsChangeEvent(SettingsChangeEventType.EpapSetting, DeviceEvent.CalcRelativeTime(autoProfileSession.LastEventRelativeTime, 0), (byte)getPressureVal(settingsVal & PressureMask));
             else
-                setting = new SettingsChangeEvent(SettingsChangeEventType.IpapSetting, DeviceEvent.CalcRelativeTime(autoProfileSession.LastEventRelativeTime, 0), (float)(byte)getPressureVal(settingsVal & PressureMask));
+                setting = new SettingsChangeEvent(SettingsChangeEventType.IpapSetting, DeviceEvent.CalcRelativeTime(autoProfileSession.LastEventRelativeTime, 0), (byte)getPressureVal(settingsVal & PressureMask));
 
             settingsLogic.AddSetting(setting);
             autoProfileSession.AddEvent(setting);
@@ -330,7 +330,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
         {
             bool relTimeUpdated = updatedRelTime;
             PressureChangeEvent setting;
-            setting = new PressureChangeEvent(PressureChangeEventType.Actual, DeviceEvent.CalcRelativeTime(autoProfileSession.LastEventRelativeTime, (uint)((relTimeUpdated == true) ? 0 : 30)), (float)getPressureVal(encodedPressureVal));
+            setting = new PressureChangeEvent(PressureChangeEventType.Actual, DeviceEvent.CalcRelativeTime(autoProfileSession.LastEventRelativeTime, (uint)((relTimeUpdated == true) ? 0 : 30)), getPressureVal(encodedPressureVal));
             autoProfileSession.AddEvent(setting);
             relTimeUpdated = true;
             return relTimeUpdated;

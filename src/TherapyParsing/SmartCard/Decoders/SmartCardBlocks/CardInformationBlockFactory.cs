@@ -38,7 +38,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardBlocks
                         break;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             

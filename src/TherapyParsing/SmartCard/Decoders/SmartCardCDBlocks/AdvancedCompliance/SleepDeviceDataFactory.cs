@@ -312,10 +312,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
         /// <param name="histograms">List of histograms from the trend data</param>
         public virtual void MergeHistograms(ref TherapySessions profileSessions, System.Collections.ArrayList histograms)
         {
-            int sessionsLength = profileSessions.Count;
             TherapySessions newProfileSessions = new TherapySessions(profileSessions.InteractionType);
-
-            int histogramCount = histograms.Count;
 
             PressureHistogram hd;
             int j;

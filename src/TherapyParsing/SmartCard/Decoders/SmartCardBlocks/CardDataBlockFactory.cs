@@ -155,7 +155,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardBlocks
             ptd.InteractionType = sceCDB.Sessions.InteractionType;
             ptd.Sessions = new TherapySessions(sceCDB.Sessions.InteractionType);
 
-            if (sceCDB.Version == 9u)
+            if (sceCDB.Version == CardDataBlockVersion.SimpleComplianceAutoSV)
             {
                 int sessionCount = sceCDB.Sessions.Count;
                 for (int index = sessionCount - 1; index >= 0; index--)

@@ -3,6 +3,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.SimpleCom
    using System;
    using CalveLin.TherapyDataContainers;
    using CalveLin.TherapyDataContainers.Base;
+   using CalveLin.TherapyDataContainers.DataParsing.SmartCard.SmartCardBlocks;
    using CalveLin.TherapyDataContainers.DataParsing.SmartCard.SmartCardCDBlocks;
    using CalveLin.TherapyDataContainers.Exception;
    using CalveLin.TherapyDataContainers.PTD;
@@ -67,17 +68,17 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.SimpleCom
             DeviceDataSource dataSource = DeviceDataSource.NotSet;
             switch (cdbVersion)
             {
-               case 0x01:
-               case 0x02:
-               case 0x04:
+               case CardDataBlockVersion.SimpleCompliance:
+               case CardDataBlockVersion.SimpleComplianceVpap:
+               case CardDataBlockVersion.SimpleComplianceBiLevel:
                   dataSource = DeviceDataSource.SmartCard;
                   break;
 
-               case 0x09:
+               case CardDataBlockVersion.SimpleComplianceAutoSV:
                    dataSource = DeviceDataSource.Modem;
                    break;
 
-               case 0x03:
+               case CardDataBlockVersion.SmartAutoCPAP:
                default:
                   
                   break;

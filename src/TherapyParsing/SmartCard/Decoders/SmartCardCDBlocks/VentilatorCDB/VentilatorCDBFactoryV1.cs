@@ -39,12 +39,12 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.Ventilato
 
             switch (this.cdbVersion)
             {
-                case 6:
+                case CardDataBlockVersion.Ventilator:
                     interactionType = InteractionTypes.CMSEven20Extended;
                     patientAlarmDict.Add(8, TherapyEventType.HighPressure);
                     patientAlarmDict.Add(16, TherapyEventType.LowPressure);
                     break;
-                case 10:
+                case CardDataBlockVersion.Ventilator2:
                     interactionType = InteractionTypes.VentilatorExtended;
                     patientAlarmDict.Add(8, TherapyEventType.Hypopnea);
                     patientAlarmDict.Add(16, TherapyEventType.Leak);
@@ -430,9 +430,9 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.Ventilato
             {
                 switch (cdbVersion)
                 {
-                    case 6:
+                    case CardDataBlockVersion.Ventilator:
                         return DeviceDataSource.Ventilator_Pesa;
-                    case 10:
+                    case CardDataBlockVersion.Ventilator2:
                         return DeviceDataSource.Ventilator_BondiBlue;
                     default:
                         throw new InvalidSmartcardFormatException("Unrecognized device data source format");

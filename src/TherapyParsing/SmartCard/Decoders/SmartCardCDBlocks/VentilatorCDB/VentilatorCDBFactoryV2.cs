@@ -44,7 +44,7 @@ internal class VentilatorCDBFactoryV2 : VentilatorCDBFactory
     /// </param>
     public VentilatorCDBFactoryV2(uint cdbVersion)
     {
-        if (cdbVersion != 0x0C)
+        if (cdbVersion != CardDataBlockVersion.VentilatorV2)
         {
             throw new InvalidSmartcardFormatException("Invalid CDB Version.  Expected version 14");
         }

@@ -19,7 +19,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.Ventilato
 
         public VentilatorCDBFactoryV3(uint cdbVersion)
         {
-            if (cdbVersion != 14)
+            if (cdbVersion != CardDataBlockVersion.VentilatorV3)
             {
                 throw new InvalidSmartcardFormatException("Invalid CDB Version.  Expected version 14");
             }

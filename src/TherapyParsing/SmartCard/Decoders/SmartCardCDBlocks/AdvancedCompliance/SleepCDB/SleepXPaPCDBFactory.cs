@@ -4,6 +4,7 @@ using System;
 using Encore.Utilities;
 using CalveLin.TherapyDataContainers;
 using CalveLin.TherapyDataContainers.Base;
+using CalveLin.TherapyDataContainers.DataParsing.SmartCard.SmartCardBlocks;
 using CalveLin.TherapyDataContainers.DataParsing.SmartCard.SmartCardCDBlocks;
 using CalveLin.TherapyDataContainers.Exception;
 using CalveLin.TherapyDataContainers.PTD;
@@ -27,13 +28,13 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
                 DeviceDataSource value = (DeviceDataSource)255;
                 switch (this.cdbVersion)
                 {
-                    case 7:
+                    case CardDataBlockVersion.SleepXPaP:
                         value = DeviceDataSource.AdvancedComplianceBasicSleepXPaP;
                         break;
-                    case 8:
+                    case CardDataBlockVersion.SleepXPaP2:
                         value = DeviceDataSource.AdvancedComplianceBasicSleepXPaPE;
                         break;
-                    case 13:
+                    case CardDataBlockVersion.SleepXPaP3:
                         value = DeviceDataSource.AdvancedComplianceBasicSleepXPaPW;
                         break;
                     default:
@@ -178,7 +179,7 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
             // are only expected for CDB versions 8 and 13
             if (settingType == 10 || settingType == 11 || settingType == 12)
             {
-                if (cdbVersion != 8 && cdbVersion != 13)
+                if (cdbVersion != CardDataBlockVersion.SleepXPaP2 && cdbVersion != CardDataBlockVersion.SleepXPaP3)
                 {
                     throw new InvalidSmartcardFormatException("CDB - Unexpected setting in profile.");
                 }
@@ -587,13 +588,13 @@ namespace CalveLin.TherapyParsing.SmartCard.Decoders.SmartCardCDBlocks.AdvancedC
                 // just parse in order for as many records that are available
                 switch (this.cdbVersion)
                 {
-                    case 7:
+                    case CardDataBlockVersion.SleepXPaP:
                         parseTrendSummary(rawSession, index, trendSession);
                         break;
-                    case 8:
+                    case CardDataBlockVersion.SleepXPaP2:
                         parseTrendSummaryCDB8(rawSession, index, trendSession);
                         break;
-                    case 13:
+                    case CardDataBlockVersion.SleepXPaP3:
                         parseTrendSummaryCDB8(rawSession, index, trendSession);
                         break;
                     default:
